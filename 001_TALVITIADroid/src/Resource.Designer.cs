@@ -1,0 +1,13 @@
+#pragma warning disable 1591
+
+namespace TALVITIA.Droid {
+	
+	
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.0.99")]
+    public partial class Resource {
+        
+        static Resource() {
+            Android.Runtime.ResourceIdManager.UpdateIdValues();
+        }
+    }
+}

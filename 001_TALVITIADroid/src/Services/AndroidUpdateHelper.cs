@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using TALVITIA.Core;
+
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using Android.Net;
+using AndroidX.Core.Content;
+using TALVITIA.Droid;
+using System.Runtime.CompilerServices;
+
+namespace TALVITIA.Droid.Services
+{
+    public class AndroidUpdateHelper : IAndroidUpdateHelper
+    {
+        public string GetDownladDirectory()
+        {
+            var ext = Android.OS.Environment.ExternalStorageDirectory;
+            var dir = Android.OS.Environment.DirectoryDownloads;
+            var path = ext.AbsolutePath + $@"/{dir}";
+            return path;
+        }
+
+        public void Install()
+        {
+            var activity = MainActivity.Instance;
+
+            if (activity == null) { return; }
+            var intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
+            
+            var path = GetDownladDirectory();
+            var apkPath = $@"{path}/talvitia.apk";
+            var file = new Java.IO.File(apkPath);
+
+            var data = new Intent(Intent.ActionView);
+            data.SetFlags(ActivityFlags.NewTask);
+
+            if ((int)Build.VERSION.SdkInt >= 24)
+            {
+                data.SetFlags(ActivityFlags.GrantReadUriPermission);
+                var apkUri = FileProvider.GetUriForFile(activity, "com.belrovan.talvitia.fileprovider", file);
+                data.SetDataAndType(apkUri, "application/vnd.android.package-archive");
+                 
+            }
+            else
+            {
+                data.SetDataAndType(Android.Net.Uri.FromFile(new Java.IO.File(apkPath)), "application/vnd.android.package-archive");
+            }
+
+            activity.StartActivity(data);
+
+        }
+    }
+
+}

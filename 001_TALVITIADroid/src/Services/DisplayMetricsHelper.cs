@@ -1,0 +1,29 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+using TALVITIA.Core;
+
+namespace TALVITIA.Droid.Services
+{
+    public class DisplayMetricsHelper : IDisplayMetricsHelper
+    {
+        public int GetWidth()
+        {
+            var context = Android.App.Application.Context;
+            var metrics = context.Resources.DisplayMetrics;
+
+            return metrics.WidthPixels;
+        }
+
+        public int GetHeight()
+        {
+            var context = Android.App.Application.Context;
+            var metrics = context.Resources.DisplayMetrics;
+
+            return metrics.HeightPixels;
+        }
+    }
+}

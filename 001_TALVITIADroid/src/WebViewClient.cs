@@ -1,0 +1,54 @@
+using System;
+using Android.Content;
+using Android.Net;
+using WVClient = Android.Webkit.WebViewClient;
+using Android.Webkit;
+using Xamarin.Forms.Internals;
+
+namespace TALVITIA.Droid
+{
+    public class WebViewClient : WVClient
+    {
+		private Context _context;
+
+		public WebViewClient(Context context)
+		{
+			_context = context;
+		}
+
+        [Obsolete]
+		public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, string url)
+		{
+			if (url.StartsWith("weixin"))
+			{
+				Intent intent = new Intent();
+				intent.SetAction(Intent.ActionView);
+
+				intent.SetData(Android.Net.Uri.Parse(url));
+
+				_context.StartActivity(intent);
+
+				return true;
+			}
+
+			return base.ShouldOverrideUrlLoading(view, url);
+
+		}
+
+		public override bool ShouldOverrideUrlLoading(Android.Webkit.WebView view, IWebResourceRequest request)
+		{
+            if (request.Url.Scheme == "weixin")
+            {
+                Intent intent = new Intent();
+                intent.SetAction(Intent.ActionView);
+                intent.SetData(request.Url);
+
+                _context.StartActivity(intent);
+                return true;
+            }
+
+            return base.ShouldOverrideUrlLoading(view, request);
+
+        }
+	}
+}

@@ -1,0 +1,8 @@
+using Xamarin.Forms;
+
+namespace TALVITIA.Views
+{
+    public partial class MyInfoPage : ContentPage
+    {
+    }
+}
