@@ -7,6 +7,8 @@ using WebView = Xamarin.Forms.WebView;
 using Android.Webkit;
 using WVClient = Android.Webkit.WebViewClient;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(TALVITIA.Droid.WebRenderer))]
+
 namespace TALVITIA.Droid
 {
     public class WebRenderer : ViewRenderer<WebView, Android.Webkit.WebView>

@@ -12,6 +12,10 @@ namespace TALVITIA
     public static class Constants
     {
         public const string AppVersion = "V3.0.0";
+        /// <summary>
+        /// 服务器地址，{0} 是对象名
+        /// </summary>
+        public static string ApiUrl { get; set; } = "https://api.lessons.example/api/{0}";
         public static LoginInfo CurrentLoginInfo { get; set; }
         public static Dictionary<string, Func> Funcs { get; set; }
        

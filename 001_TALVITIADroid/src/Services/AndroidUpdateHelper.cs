@@ -13,6 +13,7 @@ using AndroidX.Core.Content;
 using TALVITIA.Droid;
 using System.Runtime.CompilerServices;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALVITIA.Droid.Services.AndroidUpdateHelper))]
 namespace TALVITIA.Droid.Services
 {
     public class AndroidUpdateHelper : IAndroidUpdateHelper

@@ -6,6 +6,7 @@ using Android.Views;
 using Android.Widget;
 using TALVITIA.Core;
 
+[assembly: Xamarin.Forms.Dependency(typeof(TALVITIA.Droid.Services.DisplayMetricsHelper))]
 namespace TALVITIA.Droid.Services
 {
     public class DisplayMetricsHelper : IDisplayMetricsHelper

@@ -34,7 +34,7 @@ namespace TALVITIA.Services
             // Both platform branches yield the same address; the object name becomes the last path
             // segment, e.g. "Course" gives ".../api/Course", and every other route is appended to
             // this.
-            restUrl = string.Format(DeviceInfo.Platform == DevicePlatform.Android ? "https://api.lessons.example/api/{0}" : "https://api.lessons.example/api/{0}", objectName);
+            restUrl = string.Format(DeviceInfo.Platform == DevicePlatform.Android ? Constants.ApiUrl : Constants.ApiUrl, objectName);
             if (Constants.CurrentLoginInfo != null && Constants.CurrentLoginInfo.IsLogin)
             {
                 // The session header is "Basic" over Base64 of "<token>#<function id>", e.g. token
@@ -1078,11 +1078,7 @@ namespace TALVITIA.Services
             // camelCase naming consistent for requests and replies.
             if (serializerOptions == null)
             {
-                serializerOptions = new JsonSerializerOptions
-                {
-                    PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
-                    WriteIndented = true
-                };
+                serializerOptions = StringHelper.GetJsonSerializerOptions();
             }
             return serializerOptions;
         }

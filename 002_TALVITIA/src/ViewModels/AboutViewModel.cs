@@ -82,7 +82,7 @@ namespace TALVITIA.ViewModels
             try
             {
                 // Fields stay null when no app info is cached.
-                AppInfo appInfo = Constants.CurrentAppInfo;
+                Models.AppInfo appInfo = Constants.CurrentAppInfo;
                 if (appInfo != null)
                 {
                     this.AppTitle = appInfo.AppTitle;

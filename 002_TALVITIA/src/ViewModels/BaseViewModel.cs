@@ -125,7 +125,7 @@ namespace TALVITIA.ViewModels
         /// confirms before the purchase. The page is disabled during the request; an exception
         /// there leaves it disabled.
         /// </summary>
-        protected async void Call(Guid id, Guid? psnid, ContentPage page,bool isCus)
+        protected async void Call(Guid id, Guid? psnid, ContentPage page,bool isCus = false)
         {
             WriteLog("MA01", string.Format("进入打电话，企业：{0}", companyName));           
             var uinfo = await new TALVITIAClient<Account>("Account").GetAsync(Constants.CurrentLoginInfo.UserID);
@@ -181,7 +181,7 @@ namespace TALVITIA.ViewModels
         /// Each SMS needs at least 1 credit. A resource id is first converted through NewCollect; a
         /// null result stops without navigating.
         /// </summary>
-        protected async void SendSms(Guid id,  bool isCus)
+        protected async void SendSms(Guid id,  bool isCus = false)
         {
             try
             {

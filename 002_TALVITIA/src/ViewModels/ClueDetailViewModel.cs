@@ -1,7 +1,6 @@
 using TALVITIA.Core;
 using TALVITIA.Models;
 using TALVITIA.Services;
-using TALVITIA.Services.Interfaces;
 using TALVITIA.Views;
 using Rg.Plugins.Popup.Services;
 using System;

@@ -1,5 +1,4 @@
 using TALVITIA.Models;
-using TALVITIA.Services.Interfaces;
 using System;
 using System.Windows.Input;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using TALVITIA.Core;
 using TALVITIA.Models;
-using TALVITIA.Models.Options;
 using TALVITIA.Services;
 using System;
 using System.Net.Http;

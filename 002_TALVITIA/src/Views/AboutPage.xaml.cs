@@ -1,4 +1,3 @@
-using TALVITIA.Resx;
 using TALVITIA.ViewModels;
 using System;
 using Xamarin.Essentials;

@@ -16,7 +16,7 @@ namespace TALVITIA.Views
         private ResourceDetailViewModel _resource;
         private ClueDetailViewModel _customer;
 
-        public ComplaintPage(ResourceDetailViewModel resvm, ClueDetailViewModel cusvm)
+        public ComplaintPage(ResourceDetailViewModel resvm, ClueDetailViewModel cusvm = null)
         {
             _resource = resvm;
             _customer = cusvm;

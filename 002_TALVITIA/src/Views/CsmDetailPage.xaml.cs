@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using TALVITIA.ViewModels;
 using TALVITIA.Models;
-using TALVITIA.Helpers;
 using TALVITIA.Services;
 
 namespace TALVITIA.Views

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using TALVITIA.ViewModels;
-using TALVITIA.Service;
 using Xamarin.Essentials;
 
 namespace TALVITIA.Views

@@ -1,6 +1,5 @@
 using TALVITIA.Models;
 using TALVITIA.Services;
-using TALVITIA.Validation;
 using TALVITIA.ViewModels;
 using Rg.Plugins.Popup.Services;
 using System;

@@ -1,4 +1,3 @@
-using TALVITIA.Helpers;
 using TALVITIA.ViewModels;
 using System;
 using Xamarin.Essentials;

@@ -1,7 +1,5 @@
 using System;
-using TALVITIA.Model;
 using TALVITIA.ViewModels;
-using TALVITIA.Views.CommonPopUp;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;

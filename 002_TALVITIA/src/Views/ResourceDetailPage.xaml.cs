@@ -1,7 +1,6 @@
 using TALVITIA.Core;
 using TALVITIA.Services;
 using TALVITIA.ViewModels;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using System;
 using TALVITIA.Services;
-using TALVITIA.Views.Work.SendPlan;
 
 namespace TALVITIA.Views
 {

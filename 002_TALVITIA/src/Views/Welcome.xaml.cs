@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using TALVITIA.HttpService;
-using TALVITIA.Service;
 using TALVITIA.ViewModels;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
