@@ -26,6 +26,7 @@ namespace TALVITIA.Services
                 case 3: result = "邮件"; break;
                 case 4: result = "营销短信"; break;
                 case 5: result = "营销邮件"; break;
+                case 6: result = "上门拜访"; break;
                 default: break;
             }
             return result;

@@ -44,6 +44,8 @@ namespace TALVITIA.ViewModels
                 try
                 {
                     CusId = this.recordObj.CusId.ToString();
+                    CusPersonId = this.recordObj.CusPersonId.ToString();
+                    ContactDate = this.recordObj.ContactDate;
                     TalkNotes = this.recordObj.TalkNotes;
                     // ContactType is used as a list index, so it must be between 0 and 6, the
                     // range filled by InitData. An out-of-range value is swallowed by the catch.

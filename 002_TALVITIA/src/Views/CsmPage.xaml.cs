@@ -2,12 +2,15 @@ using TALVITIA.Models;
 using TALVITIA.ViewModels;
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xamarin.Forms.Xaml;
 
 namespace TALVITIA.Views
 {
     /// <summary>
     /// 所有客户
     /// </summary>
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class CsmPage : ContentPage
     {
         CsmViewModel _viewModel;
@@ -76,6 +79,12 @@ namespace TALVITIA.Views
 
             refView.Content = contentLayout;
             Content = refView;
+
+            // CsmViewModel.LoadData looks both views up by name.
+            var nameScope = new NameScope();
+            NameScope.SetNameScope(this, nameScope);
+            ((INameScope)nameScope).RegisterName("refView", refView);
+            ((INameScope)nameScope).RegisterName("ItemsListView", ItemsListView);
         }
 
         protected override void OnAppearing()
@@ -124,6 +133,183 @@ namespace TALVITIA.Views
             /// </summary>
             internal object[] parentValues;
             internal CsmPage root;
+
+            /// <summary>
+            /// 客户列表项：右滑发短信、删除，点击进入客户详情
+            /// </summary>
+            internal object LoadDataTemplate()
+            {
+                var swipeItems = new SwipeItems
+                {
+                    CreateSwipeItem("btnSendSms", Color.LightGreen, "发短信", Color.Black),
+                    CreateSwipeItem("btnDelete", Color.Red, "删除", Color.White)
+                };
+
+                var grid = new Grid
+                {
+                    StyleId = "gvComType",
+                    RowSpacing = 5,
+                    HorizontalOptions = LayoutOptions.FillAndExpand
+                };
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(32) });
+                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+                var companyImage = new Image
+                {
+                    Source = "company.png",
+                    Aspect = Aspect.AspectFill,
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    WidthRequest = 32
+                };
+                Grid.SetColumn(companyImage, 0);
+                Grid.SetRow(companyImage, 0);
+                Grid.SetRowSpan(companyImage, 2);
+                grid.Children.Add(companyImage);
+
+                //名称
+                var nameLabel = new Label
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    LineBreakMode = LineBreakMode.NoWrap,
+                    TextColor = Color.Black,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
+                };
+                nameLabel.SetBinding(Label.TextProperty, "CusName");
+                Grid.SetColumn(nameLabel, 1);
+                Grid.SetRow(nameLabel, 0);
+                grid.Children.Add(nameLabel);
+
+                //标签
+                var tagStack = new StackLayout
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.FillAndExpand
+                };
+                Grid.SetColumn(tagStack, 1);
+                Grid.SetRow(tagStack, 1);
+                tagStack.Children.Add(CreateTagLabel("IsHasTag1", "Tag1"));
+                tagStack.Children.Add(CreateTagLabel("IsHasTag2", "Tag2"));
+                tagStack.Children.Add(CreateTagLabel("IsHasTag3", "Tag3"));
+                tagStack.Children.Add(CreateTagLabel("IsHasTag4", "Tag4"));
+                tagStack.Children.Add(CreateTagLabel("IsHasTag5", "Tag5"));
+                tagStack.Children.Add(CreateTagLabel("IsHasTag6", "Tag6"));
+                tagStack.Children.Add(CreateTagLabel("IsHasBoss", "BossCount", "负责人{0}人"));
+                tagStack.Children.Add(CreateTagLabel("IsHasBuyer", "BuyerCount", "采购{0}人"));
+                tagStack.Children.Add(CreateTagLabel("IsHasSales", "SalesCount", "销售{0}人"));
+                tagStack.Children.Add(CreateTagLabel("IsHasOther", "OtherCount", "其他{0}人"));
+                grid.Children.Add(tagStack);
+
+                //联系人、手机、省市
+                var infoStack = new StackLayout
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.FillAndExpand
+                };
+                Grid.SetColumn(infoStack, 0);
+                Grid.SetColumnSpan(infoStack, 2);
+                Grid.SetRow(infoStack, 2);
+                infoStack.Children.Add(CreateInfoLabel("ContactsDisplay", LayoutOptions.Start));
+                infoStack.Children.Add(CreateInfoLabel("MobileDisplay", LayoutOptions.Start));
+                infoStack.Children.Add(CreateInfoLabel("Province", LayoutOptions.EndAndExpand));
+                infoStack.Children.Add(CreateInfoLabel("City", LayoutOptions.End));
+                grid.Children.Add(infoStack);
+
+                //发送状态
+                var sendStateLabel = CreateInfoLabel("SendState", LayoutOptions.Start);
+                Grid.SetColumn(sendStateLabel, 0);
+                Grid.SetColumnSpan(sendStateLabel, 2);
+                Grid.SetRow(sendStateLabel, 3);
+                grid.Children.Add(sendStateLabel);
+
+                var frame = new Frame
+                {
+                    Margin = new Thickness(5, 5, 5, 0),
+                    BackgroundColor = Color.White,
+                    CornerRadius = 8,
+                    Padding = new Thickness(16),
+                    HasShadow = false,
+                    Content = grid
+                };
+
+                var tapGesture = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
+                tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, CreateViewModelBinding("ItemTapped"));
+                tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+
+                var content = new StackLayout { BackgroundColor = Color.FromRgb(238, 238, 238) };
+                content.GestureRecognizers.Add(tapGesture);
+                content.Children.Add(frame);
+
+                return new SwipeView
+                {
+                    BackgroundColor = Color.FromRgb(238, 238, 238),
+                    RightItems = swipeItems,
+                    Content = content
+                };
+            }
+
+            private static Binding CreateViewModelBinding(string path)
+            {
+                return new Binding(path, source: new RelativeBindingSource(RelativeBindingSourceMode.FindAncestorBindingContext, typeof(CsmViewModel)));
+            }
+
+            private static SwipeItemView CreateSwipeItem(string commandPath, Color backgroundColor, string text, Color textColor)
+            {
+                var item = new SwipeItemView
+                {
+                    BackgroundColor = backgroundColor,
+                    WidthRequest = 50,
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    Content = new Label
+                    {
+                        Text = text,
+                        FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                        TextColor = textColor,
+                        VerticalOptions = LayoutOptions.Center,
+                        HorizontalOptions = LayoutOptions.CenterAndExpand
+                    }
+                };
+                item.SetBinding(SwipeItemView.CommandProperty, CreateViewModelBinding(commandPath));
+                item.SetBinding(SwipeItemView.CommandParameterProperty, ".");
+                return item;
+            }
+
+            private static Label CreateTagLabel(string visiblePath, string textPath, string stringFormat = null)
+            {
+                var label = new Label
+                {
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    BackgroundColor = Color.FromRgb(238, 238, 238),
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start
+                };
+                label.SetBinding(VisualElement.IsVisibleProperty, visiblePath);
+                label.SetBinding(Label.TextProperty, textPath, stringFormat: stringFormat);
+                label.SetDynamicResource(Label.TextColorProperty, "LabelTextColor");
+                return label;
+            }
+
+            private static Label CreateInfoLabel(string textPath, LayoutOptions horizontalOptions)
+            {
+                var label = new Label
+                {
+                    LineBreakMode = LineBreakMode.NoWrap,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = horizontalOptions,
+                    FontSize = 13
+                };
+                label.SetBinding(Label.TextProperty, textPath);
+                label.SetDynamicResource(Label.TextColorProperty, "LabelTextColor");
+                return label;
+            }
         }
     }
 }
