@@ -1,5 +1,6 @@
 using TALVITIA.Models;
 using TALVITIA.Services;
+using TALVITIA.ViewModels;
 using System;
 using System.Linq;
 using Xamarin.Forms;
@@ -16,6 +17,7 @@ namespace TALVITIA.Views
 			// be clicked.
 			_client = new TALVITIAClient<object>("Login");
 			InitializeComponent();
+			BindingContext = new MyViewModel();
 
             (this.FindByName("txtUserName") as Label).Text = Constants.CurrentLoginInfo.UserName;
 

@@ -1,8 +1,0 @@
-using Xamarin.Forms;
-
-namespace TALVITIA.Views
-{
-    public partial class MyInfoPage : ContentPage
-    {
-    }
-}
