@@ -15,6 +15,11 @@ namespace TALVITIA.Models
         public string SendStateText { get; set; }
         public int CompleteCount { get; set; }
         public int PersonCount { get; set; }
+        public int? WaitCount { get; set; }
+        public int? SendCount { get; set; }
+        public int? ArriveCount { get; set; }
+        public int? FailCount { get; set; }
+        public int? ClickedCount { get; set; }
         public DateTime CreateDate { get; set; }
         public string Statuses { get; set; }
         public bool IsShowClearBtn { get; set; }
