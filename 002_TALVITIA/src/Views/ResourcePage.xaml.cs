@@ -8,9 +8,13 @@ using System.Collections.Generic;
 using System.Linq;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using NameScope = Xamarin.Forms.Internals.NameScope;
+using INameScope = Xamarin.Forms.Internals.INameScope;
+using Xamarin.Forms.Xaml;
 
 namespace TALVITIA.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResourcePage : ContentPage
     {
         /// <summary>
@@ -18,6 +22,7 @@ namespace TALVITIA.Views
         /// and following one or all shown companies.
         /// </summary>
         ResourceViewModel _viewModel;
+        readonly ResourceViewModel viewModel;
         /// <summary>
         /// Maps a followed resource's ResId to the first id returned by NewCollect; only single
         /// follows made on this page are tracked, and the values become Constants.CusIDList once
@@ -27,6 +32,7 @@ namespace TALVITIA.Views
         public ResourcePage()
         {
             InitializeComponent();
+            ItemsListView.ItemTemplate = CreateResourceTemplate();
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {
                 androidView.IsVisible = true;
@@ -35,7 +41,7 @@ namespace TALVITIA.Views
             {
                 iosView.IsVisible = true;
             }
-            BindingContext = _viewModel = new ResourceViewModel(this);
+            BindingContext = _viewModel = viewModel = new ResourceViewModel(this);
             LoadQueryKey();
         }
         public async void LoadQueryKey()
@@ -265,6 +271,7 @@ namespace TALVITIA.Views
             base.OnAppearing();
             // Keep the tab bar visible whenever this page comes back on screen.
             Shell.SetTabBarIsVisible(this, true);
+            NoDataShow();
         }
 
         private void SearchBar_SearchButtonPressed(object sender, EventArgs e)
@@ -297,5 +304,595 @@ namespace TALVITIA.Views
                 btn.BackgroundColor = Color.White;
             }
         }
+
+        private async void NoDataShow()
+        {
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                if (!viewModel.IsWaiting)
+                {
+                    viewModel.ShowNoData = viewModel.Items.Count == 0;
+                    viewModel.IsWaiting = false;
+                }
+
+            });
+        }
+
+        #region 搜索操作分类查询
+        /// <summary>
+        /// 搜索分类选择
+        /// </summary>
+        void PickerClicked(object sender, EventArgs e)
+        {
+        }
+        #endregion
+
+        #region 分类查询操作
+        /// <summary>
+        /// 点击分类项操作
+        /// </summary>
+        void GroupItemClicked(object sender, EventArgs e)
+        {
+        }
+
+        void Lbl_BindingContextChanged(object sender, EventArgs e)
+        {
+        }
+
+        void lbl_EnableChanged(object sender, EventArgs e)
+        {
+        }
+        #endregion
+
+        #region 转发操作
+        /// <summary>
+        /// 检查是否正在操作
+        /// </summary>
+        bool validEsc(ContentView view)
+        {
+            // With no ResourceViewModel as binding context there is no busy state to check, so
+            // relay is allowed.
+            var vm = BindingContext as ResourceViewModel;
+            if (vm == null)
+                return true;
+
+            return (!vm.IsBusy && !vm.IsWaiting);
+        }
+        #endregion
+
+        async void NewButtonClicked(object sender, EventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// Builds the item template for the lead list. The factory runs once per realized cell, so
+        /// every control, binding and handler below is created fresh for each card and never shared
+        /// between cards.
+        /// </summary>
+        private DataTemplate CreateResourceTemplate()
+        {
+            // 添加DataTemplate
+            return new DataTemplate(() =>
+            {
+                var gridLayout = new Grid()
+                {
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    RowSpacing = 5,
+                    StyleId = "gvComType"
+                };
+                // The layout is two columns (a fixed logo column and a star column for the text)
+                // and four auto-height rows: name, tags and counts, contacts, and buttons.
+                gridLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(36) });
+                gridLayout.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
+                gridLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                gridLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                gridLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+                gridLayout.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+
+                var imgCompany = new Image()
+                {
+                    Source = "company.png",
+                    Aspect = Aspect.AspectFill,
+                    HorizontalOptions = LayoutOptions.Center,
+                    VerticalOptions = LayoutOptions.Center,
+                    WidthRequest =32
+                };
+                Grid.SetColumn(imgCompany, 0);
+                Grid.SetRow(imgCompany, 0);
+                // The logo spans the name and tag rows and stays in the 36-unit first column, with
+                // a 32-unit width that leaves a little margin. Rows 2 and 3 span both columns, so
+                // contacts and buttons start under the logo.
+                Grid.SetRowSpan(imgCompany, 2);
+                gridLayout.Children.Add(imgCompany);
+
+                var lblCompnayName = new Label()
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    TextColor = Color.Black,
+                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))  //小号字体
+                };
+                Grid.SetColumn(lblCompnayName, 1);
+                Grid.SetRow(lblCompnayName, 0);
+                lblCompnayName.SetBinding(Label.TextProperty, "CompanyName");
+                gridLayout.Children.Add(lblCompnayName);
+
+                //视图-标签
+                var stackLayoutTags = new StackLayout()
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.FillAndExpand
+                };
+                Grid.SetColumn(stackLayoutTags, 1);
+                Grid.SetRow(stackLayoutTags, 1);
+                // Tags 1 to 6 are fixed slots. Each slot is hidden when its IsHasTagN flag is
+                // false, so a lead with fewer tags leaves no empty grey boxes, and any tag beyond
+                // the sixth is never shown.
+                var lable1 = new Label()
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE")
+                };
+                lable1.SetBinding(Label.TextProperty, "Tag1");
+                lable1.SetBinding(Label.IsVisibleProperty, "IsHasTag1");
+                stackLayoutTags.Children.Add(lable1);
+
+                var lable2 = new Label()
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE")
+                };
+                lable2.SetBinding(Label.TextProperty, "Tag2");
+                lable2.SetBinding(Label.IsVisibleProperty, "IsHasTag2");
+                stackLayoutTags.Children.Add(lable2);
+
+                var lable3 = new Label()
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE")
+                };
+                lable3.SetBinding(Label.TextProperty, "Tag3");
+                lable3.SetBinding(Label.IsVisibleProperty, "IsHasTag3");
+                stackLayoutTags.Children.Add(lable3);
+
+                var lable4 = new Label()
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE")
+                };
+                lable4.SetBinding(Label.TextProperty, "Tag4");
+                lable4.SetBinding(Label.IsVisibleProperty, "IsHasTag4");
+                stackLayoutTags.Children.Add(lable4);
+
+                var lable5 = new Label()
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE")
+                };
+                lable5.SetBinding(Label.TextProperty, "Tag5");
+                lable5.SetBinding(Label.IsVisibleProperty, "IsHasTag5");
+                stackLayoutTags.Children.Add(lable5);
+
+                var lable6 = new Label()
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
+                    VerticalOptions = LayoutOptions.Start,
+                    HorizontalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE")
+                };
+                lable6.SetBinding(Label.TextProperty, "Tag6");
+                lable6.SetBinding(Label.IsVisibleProperty, "IsHasTag6");
+                stackLayoutTags.Children.Add(lable6);
+                gridLayout.Children.Add(stackLayoutTags);
+
+                //负责人
+                var lblBossCount = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE"),
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label))
+                };
+                lblBossCount.SetBinding(Label.IsVisibleProperty, "IsHasBoss");
+                // The string format wraps the count in "负责人{0}人". The label is shown only when
+                // IsHasBoss is true, so a zero count can still appear if that flag and BossCount
+                // disagree.
+                lblBossCount.SetBinding(Label.TextProperty, new Binding("BossCount", stringFormat: "负责人{0}人"));
+                //采购
+                var lblBuyerCount = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE"),
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label))
+                };
+                lblBuyerCount.SetBinding(Label.IsVisibleProperty, "IsHasBuyer");
+                lblBuyerCount.SetBinding(Label.TextProperty, new Binding("BuyerCount", stringFormat: "采购{0}人"));
+                //销售
+                var lblSalesCount = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE"),
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label))
+                };
+                lblSalesCount.SetBinding(Label.IsVisibleProperty, "IsHasSales");
+                lblSalesCount.SetBinding(Label.TextProperty, new Binding("SalesCount", stringFormat: "销售{0}人"));
+                //其他
+                var lblOtherCount = new Label
+                {
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    HorizontalOptions = LayoutOptions.Start,
+                    VerticalOptions = LayoutOptions.Start,
+                    BackgroundColor = Color.FromHex("#EEEEEE"),
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label))
+                };
+                lblOtherCount.SetBinding(Label.IsVisibleProperty, "IsHasOther");
+                lblOtherCount.SetBinding(Label.TextProperty, new Binding("OtherCount", stringFormat: "其他{0}人"));
+                // The role counts go into the same horizontal row as the tags, after them, in the
+                // order owners, buyers, sales, others. The row does not wrap, so a card with many
+                // tags and counts can run past the card's width.
+                stackLayoutTags.Children.Add(lblBossCount);
+                stackLayoutTags.Children.Add(lblBuyerCount);
+                stackLayoutTags.Children.Add(lblSalesCount);
+                stackLayoutTags.Children.Add(lblOtherCount);
+
+                #region 联系人
+                // Contact and phone labels use NoWrap, so long values are clipped or run on
+                // instead of growing the row's height.
+                var lblContacts = new Label
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Start,
+                    LineBreakMode = LineBreakMode.NoWrap,
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = 13
+                };
+                lblContacts.SetBinding(Label.TextProperty, "ContactsDisplay");
+
+                //把联系人的名字、职位和手机号都装到一个StackLayout中
+                var stackLayoutContacts = new StackLayout()
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.FillAndExpand
+                };
+                Grid.SetRow(stackLayoutContacts, 2);
+                Grid.SetColumn(stackLayoutContacts, 0);
+                Grid.SetColumnSpan(stackLayoutContacts, 2);
+                //phone
+                var lblMobile = new Label
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.Start,
+                    LineBreakMode = LineBreakMode.NoWrap,
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = 13
+                };
+                lblMobile.SetBinding(Label.TextProperty, "MobileDisplay");
+                //province
+                var lblProvice = new Label
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.EndAndExpand,
+                    LineBreakMode = LineBreakMode.NoWrap,
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = 13,
+                };
+                lblProvice.SetBinding(Label.TextProperty, "Province");
+                //city
+                var lblCity = new Label
+                {
+                    VerticalOptions = LayoutOptions.Center,
+                    HorizontalOptions = LayoutOptions.End,
+                    LineBreakMode = LineBreakMode.NoWrap,
+                    TextColor = (Color)Application.Current.Resources["LabelTextColor"],
+                    FontSize = 13,
+                };
+                lblCity.SetBinding(Label.TextProperty, "City");
+                stackLayoutContacts.Children.Add(lblContacts);
+                stackLayoutContacts.Children.Add(lblMobile);
+                stackLayoutContacts.Children.Add(lblProvice);
+                stackLayoutContacts.Children.Add(lblCity);
+
+                gridLayout.Children.Add(stackLayoutContacts);
+                #endregion
+
+
+                /* 操作按钮 */
+                var stackLayoutButtons = new StackLayout()
+                {
+                    Orientation = StackOrientation.Horizontal,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    Spacing = 10,
+                    VerticalOptions = LayoutOptions.Center,
+                    Margin =new Thickness(0,5,0,0)
+                };
+                Grid.SetRow(stackLayoutButtons, 3);
+                Grid.SetColumn(stackLayoutButtons, 0);
+                Grid.SetColumnSpan(stackLayoutButtons, 2);
+
+                //关注
+                var btnFollow = new Button()
+                {
+                    Text = "+关注",
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Button)),
+                    WidthRequest = 65,
+                    HeightRequest = 30,
+                    BorderWidth = 1,
+                    BorderColor = (Color)Application.Current.Resources["Primary"],
+                    TextColor = (Color)Application.Current.Resources["Primary"],
+                    CornerRadius = 15,
+                    HorizontalOptions = LayoutOptions.StartAndExpand,
+                    VerticalOptions = LayoutOptions.Center,
+                    Padding = new Thickness(2),
+                };
+                // Inside a StackLayout these Grid attached values are ignored. Only the row and
+                // span set on stackLayoutButtons affect where the buttons appear.
+                Grid.SetColumn(btnFollow, 0);
+                Grid.SetRow(btnFollow, 3);
+                Grid.SetColumnSpan(btnFollow, 2);
+                // The handler is attached before the binding context is bound, so it also runs for
+                // the first context the button receives, not only for later ones.
+                btnFollow.BindingContextChanged += Button_BindingContextChanged;
+                // Binding the button's context to "." gives the handler the same lead object the
+                // card shows.
+                btnFollow.SetBinding(Button.BindingContextProperty, ".");
+                btnFollow.IsEnabled = true;// 设置为可用状态
+                btnFollow.BackgroundColor = Color.White;
+                // The follow button uses a Clicked handler instead of a view-model command, so
+                // follow behaviour lives in the page rather than in ResourceViewModel.
+                btnFollow.Clicked += Button_Clicked;
+                stackLayoutButtons.Children.Add(btnFollow);
+
+                //打电话
+                var btnPhone = new Button()
+                {
+                    Text = "打电话",
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Button)),
+                    WidthRequest = 65,
+                    HeightRequest = 30,
+                    BorderWidth = 1,
+                    BorderColor = (Color)Application.Current.Resources["Primary"],
+                    TextColor = (Color)Application.Current.Resources["Primary"],
+                    CornerRadius = 15,
+                    HorizontalOptions = LayoutOptions.End,
+                    VerticalOptions = LayoutOptions.Center,
+                    Padding = new Thickness(2),
+                };
+                Grid.SetColumn(btnPhone, 0);
+                Grid.SetRow(btnPhone, 3);
+                Grid.SetColumnSpan(btnPhone, 2);
+                btnPhone.SetBinding(Button.BindingContextProperty, ".");
+                btnPhone.IsEnabled = true;// 设置为可用状态
+                btnPhone.BackgroundColor = Color.White;
+                // The command is looked up on the nearest ancestor whose binding context is a
+                // ResourceViewModel, not on the item, because the item's binding context is the
+                // lead itself. If no such ancestor exists, the binding stays unresolved and the
+                // button does nothing.
+                btnPhone.SetBinding(Button.CommandProperty, new Binding("btnCall", source: new RelativeBindingSource(
+                    mode: RelativeBindingSourceMode.FindAncestorBindingContext,
+                    ancestorType: typeof(ResourceViewModel))));
+                // Visibility comes from the view model, so the call button is shown or hidden for
+                // all cards at once rather than per lead.
+                btnPhone.SetBinding(VisualElement.IsVisibleProperty, new Binding("IsShowCall", source: new RelativeBindingSource(
+                    mode: RelativeBindingSourceMode.FindAncestorBindingContext,
+                    ancestorType: typeof(ResourceViewModel))));
+                // The parameter is the whole lead item ("."), so the view model's call command
+                // receives the lead rather than a bare number.
+                btnPhone.SetBinding(Button.CommandParameterProperty, new Binding(path: "."));
+                stackLayoutButtons.Children.Add(btnPhone);
+
+                /* 发短信 */
+                var btnSms = new Button()
+                {
+                    Text = "发短信",
+                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Button)),
+                    WidthRequest = 65,
+                    HeightRequest = 30,
+                    BorderWidth = 1,
+                    BorderColor = (Color)Application.Current.Resources["Primary"],
+                    TextColor = (Color)Application.Current.Resources["Primary"],
+                    CornerRadius = 15,
+                    HorizontalOptions = LayoutOptions.End,
+                    VerticalOptions = LayoutOptions.Center,
+                    Padding = new Thickness(2),
+                };
+                Grid.SetColumn(btnSms, 0);
+                Grid.SetRow(btnSms, 3);
+                Grid.SetColumnSpan(btnSms, 2);
+                btnSms.SetBinding(Button.BindingContextProperty, new Binding(path: "."));
+                btnSms.IsEnabled = true;// 设置为可用状态
+                btnSms.BackgroundColor = Color.White;
+                btnSms.SetBinding(Button.CommandParameterProperty, new Binding(path: "."));
+                // Like the call button, the command comes from the ancestor view model and the
+                // parameter is the current lead. Unlike the call button, this one has no
+                // visibility binding, so it is always shown.
+                btnSms.SetBinding(Button.CommandProperty, new Binding("btnSendSms", source: new RelativeBindingSource(
+                    mode: RelativeBindingSourceMode.FindAncestorBindingContext,
+                    ancestorType: typeof(ResourceViewModel))));
+                stackLayoutButtons.Children.Add(btnSms);
+
+                // 添加相应的视图元素到Grid中
+                gridLayout.Children.Add(stackLayoutButtons);
+
+                var tapGesture = new TapGestureRecognizer
+                {
+                    NumberOfTapsRequired = 1
+                };
+                // Tapping anywhere on the frame runs the view model's ItemTapped command, with the
+                // tapped lead as the parameter. The buttons sit inside the frame, so they are
+                // placed over the same area that takes the tap.
+                tapGesture.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ItemTapped", source: new RelativeBindingSource(
+                    mode: RelativeBindingSourceMode.FindAncestorBindingContext,
+                    ancestorType: typeof(ResourceViewModel)))); // 绑定ViewModel中的Command
+                tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, new Binding(".")); // 绑定当前项数据
+
+                // 创建一个Frame来包裹Grid
+                var frame = new Frame
+                {
+                    Margin = new Thickness(6, 6, 6, 0),
+                    BackgroundColor = Color.White,
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    CornerRadius = 8,
+                    Padding = new Thickness(16),
+                    HasShadow = false,
+                    GestureRecognizers =
+                    {
+                        tapGesture
+                    }
+                };
+                frame.Content = gridLayout;
+
+                // 创建一个独立的StackLayout来包装Grid和Frame
+                var stack = new StackLayout();
+
+                // The name scope is set on the outer stack so that "gvComType" resolves to this
+                // card's own grid. Each card gets its own scope, so the same name can be
+                // registered in every cell without clashing.
+                var nameScope = new NameScope();
+                NameScope.SetNameScope(stack, nameScope);
+                ((INameScope)nameScope).RegisterName("gvComType", gridLayout);
+
+                // 将Frame添加到StackLayout中
+                stack.Children.Add(frame);
+
+                // 为StackLayout设置背景颜色
+                stack.BackgroundColor = Color.FromRgb(238, 238, 238);
+
+                // 返回包装了Grid的StackLayout
+                return stack;
+            });
+        }
+
+        #region 列表模板
+        /// <summary>
+        /// Each list row gets its own tree from CreateResourceItem, and every binding path below
+        /// resolves against that row's item.
+        /// </summary>
+        public static DataTemplate ResourceItemTemplate { get; } = new DataTemplate(CreateResourceItem);
+
+        private static View CreateResourceItem()
+        {
+            var root = new Frame { HasShadow = false, Padding = new Thickness(10) };
+            var tapItem = new TapGestureRecognizer();
+            // Binding "." passes the whole row item as the tap's command parameter.
+            tapItem.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            root.GestureRecognizers.Add(tapItem);
+
+            var layout = new StackLayout { Spacing = 5 };
+
+            //企业名称
+            var lblCompany = new Label { FontAttributes = FontAttributes.Bold };
+            lblCompany.SetBinding(Label.TextProperty, "CompanyName");
+            layout.Children.Add(lblCompany);
+
+            //标签
+            var tags = new StackLayout { Orientation = StackOrientation.Horizontal };
+            AddTag(tags, "IsHasTag1", "Tag1");
+            AddTag(tags, "IsHasTag2", "Tag2");
+            AddTag(tags, "IsHasTag3", "Tag3");
+            AddTag(tags, "IsHasTag4", "Tag4");
+            AddTag(tags, "IsHasTag5", "Tag5");
+            AddTag(tags, "IsHasTag6", "Tag6");
+            layout.Children.Add(tags);
+
+            //人员数量
+            var counts = new StackLayout { Orientation = StackOrientation.Horizontal };
+            AddCount(counts, "IsHasBoss", "BossCount");
+            AddCount(counts, "IsHasBuyer", "BuyerCount");
+            AddCount(counts, "IsHasSales", "SalesCount");
+            AddCount(counts, "IsHasOther", "OtherCount");
+            layout.Children.Add(counts);
+
+            //联系方式
+            var contact = new StackLayout { Orientation = StackOrientation.Horizontal };
+            var lblContacts = new Label();
+            lblContacts.SetBinding(Label.TextProperty, "ContactsDisplay");
+            contact.Children.Add(lblContacts);
+            var lblMobile = new Label();
+            lblMobile.SetBinding(Label.TextProperty, "MobileDisplay");
+            contact.Children.Add(lblMobile);
+            layout.Children.Add(contact);
+
+            //地区
+            var region = new StackLayout { Orientation = StackOrientation.Horizontal };
+            var lblProvince = new Label();
+            lblProvince.SetBinding(Label.TextProperty, "Province");
+            region.Children.Add(lblProvince);
+            var lblCity = new Label();
+            lblCity.SetBinding(Label.TextProperty, "City");
+            region.Children.Add(lblCity);
+            layout.Children.Add(region);
+
+            //操作
+            var actions = new StackLayout { Orientation = StackOrientation.Horizontal };
+            // Five slots are added, and their order here is the order they appear in the row.
+            AddAction(actions);
+            AddAction(actions);
+            AddAction(actions);
+            AddAction(actions);
+            AddAction(actions);
+            layout.Children.Add(actions);
+
+            root.Content = layout;
+            return root;
+        }
+
+        /// <summary>
+        /// Each tag label shows and hides through its own flag path, so tag slots with no tag take
+        /// no space in the row.
+        /// </summary>
+        private static void AddTag(StackLayout parent, string visiblePath, string textPath)
+        {
+            var lblTag = new Label();
+            lblTag.SetBinding(VisualElement.IsVisibleProperty, visiblePath);
+            lblTag.SetBinding(Label.TextProperty, textPath);
+            parent.Children.Add(lblTag);
+        }
+
+        /// <summary>
+        /// Same pattern as AddTag: a count is shown only when its matching IsHas flag is true.
+        /// </summary>
+        private static void AddCount(StackLayout parent, string visiblePath, string countPath)
+        {
+            var lblCount = new Label();
+            lblCount.SetBinding(VisualElement.IsVisibleProperty, visiblePath);
+            lblCount.SetBinding(Label.TextProperty, countPath);
+            parent.Children.Add(lblCount);
+        }
+
+        /// <summary>
+        /// Each action slot is an empty ContentView whose tap passes the row item as its parameter.
+        /// </summary>
+        private static void AddAction(StackLayout parent)
+        {
+            var action = new ContentView();
+            var tapAction = new TapGestureRecognizer();
+            tapAction.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+            action.GestureRecognizers.Add(tapAction);
+            parent.Children.Add(action);
+        }
+        #endregion
     }
 }
