@@ -22,7 +22,5 @@ namespace TALVITIA.Models
         public int? ClickedCount { get; set; }
         public int? AgreeCount { get; set; }
         public DateTime CreateDate { get; set; }
-        public string Statuses { get; set; }
-        public bool IsShowClearBtn { get; set; }
     }
 }
