@@ -21,5 +21,10 @@ namespace Rg.Plugins.Popup.Pages
             get { return (BaseAnimation)GetValue(AnimationProperty); }
             set { SetValue(AnimationProperty, value); }
         }
+
+        /// <summary>
+        /// False lets the back button close the popup (the host pops it).
+        /// </summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }
