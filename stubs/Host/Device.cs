@@ -34,6 +34,7 @@ namespace TALVITIA.StandIn.Host
         readonly List<Timer> timers = new List<Timer>();
         readonly Thread thread;
         bool busy, stopped;
+        int operations;
         DateTime lastWork = DateTime.UtcNow;
 
         /// <summary>Exceptions that escaped app code on the UI thread (a phone would crash).</summary>
@@ -52,6 +53,19 @@ namespace TALVITIA.StandIn.Host
         public override void Post(SendOrPostCallback d, object state) => Enqueue(() => d(state));
 
         public override void Send(SendOrPostCallback d, object state) => Invoke(() => { d(state); return true; });
+
+        // An async void method of the app (a handler, a command, OnAppearing) counts from its start
+        // to its end, across its awaits: the app is not idle while one is still running.
+        public override void OperationStarted() => Interlocked.Increment(ref operations);
+
+        public override void OperationCompleted()
+        {
+            Interlocked.Decrement(ref operations);
+            lock (gate)
+            {
+                lastWork = DateTime.UtcNow;
+            }
+        }
 
         public void Enqueue(Action action)
         {
@@ -103,14 +117,16 @@ namespace TALVITIA.StandIn.Host
 
         /// <summary>
         /// Nothing queued, nothing running, no timer due, and no work for the quiet time before.
-        /// Timers that are not yet due do not count.
+        /// Timers that are not yet due do not count. Unless the user is being asked something (an
+        /// alert the app awaits), no async void method of the app may still be running.
         /// </summary>
-        public bool IsIdle(TimeSpan quiet)
+        public bool IsIdle(TimeSpan quiet, bool asking)
         {
             lock (gate)
             {
                 DateTime now = DateTime.UtcNow;
-                return queue.Count == 0 && !busy && now - lastWork >= quiet && !timers.Any(t => t.Due <= now);
+                return queue.Count == 0 && !busy && now - lastWork >= quiet && !timers.Any(t => t.Due <= now)
+                    && (asking || Volatile.Read(ref operations) <= 0);
             }
         }
 

@@ -174,7 +174,7 @@ namespace TALVITIA.StandIn.Host
             DateTime end = DateTime.UtcNow + MaxWait;
             do
             {
-                while (DateTime.UtcNow < end && !(ui.IsIdle(Quiet) && HttpWatch.IsIdle(Quiet)))
+                while (DateTime.UtcNow < end && !(ui.IsIdle(Quiet, dialogs.Count > 0) && HttpWatch.IsIdle(Quiet)))
                 {
                     Thread.Sleep(10);
                 }
