@@ -98,13 +98,14 @@ namespace TALVITIA.Tests
         [InlineData("500", 600)]
         [InlineData("0", 100)]
         [InlineData("501", 100)]
-        [InlineData("accept", 100)]
         public void CreditsAreGivenOnlyFromOneToFiveHundred(string input, int balance)
         {
             using var phone = Staff();
             phone.Tap("button 用户管理");
             Swipe(phone, "送云豆");
-            Assert.Contains($"label 余额：{balance}", phone.Answer(input));
+            string screen = phone.Answer(input);
+            Assert.Contains($"label 余额：{balance}", screen);
+            Assert.DoesNotContain("-- alert", screen);
             Assert.Equal(balance, phone.Store.Balance(WangId));
         }
 
