@@ -92,6 +92,11 @@ namespace TALVITIA.ViewModels
                 // label counts 10, 9, … down to 1, and after about ten ticks the page pops back.
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                 {
+                    // Once CheckPayState has found the order paid and gone back, the countdown ends.
+                    if (ButtonText == "支付成功")
+                    {
+                        return false;
+                    }
                     // The property change is marshalled to the main thread because the label is
                     // bound to ButtonText. i is also incremented there, so the check below sees
                     // the count as of the last marshalled update.
@@ -100,6 +105,8 @@ namespace TALVITIA.ViewModels
                         ButtonText = $"等待支付结果...{10 - i}";
                         i++;
                     });
+                    // Each tick asks the server whether the order has been paid.
+                    CheckPayState();
                     if (i == 10)
                     {
                         Shell.Current.GoToAsync("..");

@@ -19,7 +19,6 @@ namespace TALVITIA.Views
 			InitializeComponent();
 			BindingContext = new MyViewModel();
 
-            (this.FindByName("txtUserName") as Label).Text = Constants.CurrentLoginInfo.UserName;
 
             LoadMenu();
 		}
@@ -53,6 +52,8 @@ namespace TALVITIA.Views
 		{
 			base.OnAppearing();
 			Shell.SetTabBarIsVisible(Shell.Current, true);
+			// Shown on every appearance, so a name saved on MyInfoPage is on the menu when it comes back.
+			txtUserName.Text = Constants.CurrentLoginInfo.UserName;
 		}
 
         async void Button_Clicked(object sender, EventArgs e)
