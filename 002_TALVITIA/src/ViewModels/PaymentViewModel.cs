@@ -105,13 +105,13 @@ namespace TALVITIA.ViewModels
                         ButtonText = $"等待支付结果...{10 - i}";
                         i++;
                     });
-                    // Each tick asks the server whether the order has been paid.
-                    CheckPayState();
                     if (i == 10)
                     {
                         Shell.Current.GoToAsync("..");
                         return false;
                     }
+                    // Every tick but the last asks the server whether the order has been paid.
+                    CheckPayState();
                     return true;
                 });
             }
