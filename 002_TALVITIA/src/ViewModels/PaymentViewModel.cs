@@ -92,6 +92,11 @@ namespace TALVITIA.ViewModels
                 // label counts 10, 9, … down to 1, and after about ten ticks the page pops back.
                 Device.StartTimer(TimeSpan.FromSeconds(1), () =>
                 {
+                    // Once CheckPayState has found the order paid and gone back, the countdown ends.
+                    if (ButtonText == "支付成功")
+                    {
+                        return false;
+                    }
                     // The property change is marshalled to the main thread because the label is
                     // bound to ButtonText. i is also incremented there, so the check below sees
                     // the count as of the last marshalled update.
@@ -105,6 +110,8 @@ namespace TALVITIA.ViewModels
                         Shell.Current.GoToAsync("..");
                         return false;
                     }
+                    // Every tick but the last asks the server whether the order has been paid.
+                    CheckPayState();
                     return true;
                 });
             }
