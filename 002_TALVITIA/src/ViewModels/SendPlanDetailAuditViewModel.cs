@@ -281,8 +281,7 @@ namespace TALVITIA.ViewModels
         }
 
         /// <summary>
-        /// Set true only for state 0. SetState never sets it back to false, so after a refresh that
-        /// moves the plan out of state 0 it stays true.
+        /// True only in state 0: the audit buttons show while the plan waits for audit.
         /// </summary>
         private bool isDefine1 = false;
         public bool IsDefine1
@@ -297,6 +296,7 @@ namespace TALVITIA.ViewModels
         private void SetState(SendPlan obj)
         {
             Define2 = obj.SendStateText;
+            IsDefine1 = false;
             switch (obj.SendState)
             {
                 case 0:
