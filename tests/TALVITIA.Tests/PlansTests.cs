@@ -35,27 +35,15 @@ namespace TALVITIA.Tests
             }
         }
 
-        /// <summary>Signs in (first run: consent; later: after signing out) and closes the opening ad.</summary>
-        static string SignIn(Phone phone, string mobile = Phone.User, string password = Phone.UserPassword)
+        /// <summary>The first sign-in of the run, then closing the opening ad.</summary>
+        static void SignIn(Phone phone, string mobile = Phone.User, string password = Phone.UserPassword)
         {
-            string screen;
-            if (phone.Screen.Number("button 同意") > 0)
-            {
-                screen = phone.SignIn(mobile, password);
-            }
-            else
-            {
-                phone.Tap("button 登录");
-                phone.Type("entry (请输入手机号)", mobile);
-                phone.Check("check box");
-                phone.Tap("button 下一步");
-                phone.Type("entry (请输入密码)", password);
-                screen = phone.Tap("button 登录");
-            }
-            return phone.Screen.Number("button 关闭") > 0 ? phone.Tap("button 关闭") : screen;
+            phone.SignIn(mobile, password);
+            phone.Tap("button 关闭");
         }
 
-        static void SignOut(Phone phone)
+        /// <summary>Signs out from the tabs and signs in again as another user.</summary>
+        static void SwitchTo(Phone phone, string mobile, string password)
         {
             while (!phone.Screen.Render().Contains("tabs: [1] 找客户"))
             {
@@ -64,6 +52,12 @@ namespace TALVITIA.Tests
             phone.Run("tab 4");
             phone.Tap("button 退出登录");
             phone.Answer("accept");
+            phone.Tap("button 登录");
+            phone.Type("entry (请输入手机号)", mobile);
+            phone.Check("check box");
+            phone.Tap("button 下一步");
+            phone.Type("entry (请输入密码)", password);
+            phone.Tap("button 登录");
         }
 
         /// <summary>From the 找客户 list, the first company's 发短信 (深圳市华创电子有限公司, two contacts) up to 提交; returns the screen after it.</summary>
@@ -173,13 +167,11 @@ namespace TALVITIA.Tests
             SignIn(phone);
             SendFromFirstCompany(phone);
             phone.Answer("cancel");
-            SignOut(phone);
-            SignIn(phone, Phone.Staff, Phone.StaffPassword);
+            SwitchTo(phone, Phone.Staff, Phone.StaffPassword);
             OpenAudit(phone);
             phone.Tap("button 审核通过");
             phone.Answer("accept");
-            SignOut(phone);
-            SignIn(phone);
+            SwitchTo(phone, Phone.User, Phone.UserPassword);
 
             string screen = OpenPlans(phone);
             Assert.Contains("image complete.png", screen);
@@ -210,8 +202,7 @@ namespace TALVITIA.Tests
             SignIn(phone);
             SendFromFirstCompany(phone);
             phone.Answer("cancel");
-            SignOut(phone);
-            SignIn(phone, Phone.Staff, Phone.StaffPassword);
+            SwitchTo(phone, Phone.Staff, Phone.StaffPassword);
 
             string screen = OpenAudit(phone);
             Assert.Contains("label 用户王经理", screen);
@@ -267,6 +258,7 @@ namespace TALVITIA.Tests
             screen = phone.Answer("accept");
             Assert.Contains("label 已作废", screen);
             Assert.DoesNotContain("label 作废", screen);
+            Assert.Contains("label 删除", screen);
 
             screen = phone.Tap("tap area");
             Assert.Contains("button 删除", screen);
@@ -286,8 +278,7 @@ namespace TALVITIA.Tests
             SendFromFirstCompany(phone);
             phone.Answer("cancel");
             phone.Answer("cancel");
-            SignOut(phone);
-            SignIn(phone, Phone.Staff, Phone.StaffPassword);
+            SwitchTo(phone, Phone.Staff, Phone.StaffPassword);
             OpenAudit(phone);
             phone.Tap("button 审核通过");
             string screen = phone.Answer("accept");
@@ -299,8 +290,7 @@ namespace TALVITIA.Tests
             phone.Tap("button 用户管理");
             Hold(phone, "label 送云豆");
             phone.Answer("5");
-            SignOut(phone);
-            SignIn(phone);
+            SwitchTo(phone, Phone.User, Phone.UserPassword);
 
             screen = OpenPlans(phone);
             Assert.Contains("label 继续", screen);
