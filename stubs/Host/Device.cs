@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -182,27 +183,38 @@ namespace TALVITIA.StandIn.Host
         }
     }
 
-    /// <summary>Counts the app's HTTP requests in flight (HttpClient's activities).</summary>
+    /// <summary>
+    /// Counts the app's HTTP requests in flight: from HttpClient's RequestStart to its RequestStop,
+    /// which comes after the response content is read, just before the app's await resumes.
+    /// </summary>
     static class HttpWatch
     {
-        static int inFlight;
-        static bool started;
-        static DateTime lastChange = DateTime.UtcNow;
-        static readonly ActivityListener listener = new ActivityListener
+        sealed class Listener : EventListener
         {
-            ShouldListenTo = source => source.Name == "System.Net.Http",
-            Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
-            ActivityStarted = activity => Change(1),
-            ActivityStopped = activity => Change(-1)
-        };
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Net.Http")
+                {
+                    EnableEvents(source, EventLevel.Informational);
+                }
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                if (e.EventName == "RequestStart" || e.EventName == "RequestStop")
+                {
+                    Change(e.EventName == "RequestStart" ? 1 : -1);
+                }
+            }
+        }
+
+        static int inFlight;
+        static Listener listener;
+        static DateTime lastChange = DateTime.UtcNow;
 
         public static void Start()
         {
-            if (!started)
-            {
-                started = true;
-                ActivitySource.AddActivityListener(listener);
-            }
+            listener ??= new Listener();
         }
 
         static void Change(int delta)
