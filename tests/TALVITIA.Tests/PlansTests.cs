@@ -214,6 +214,7 @@ namespace TALVITIA.Tests
             Assert.Contains("label " + (answer == "accept" ? Text : answer) + "\n", screen.Substring(screen.IndexOf("button 查看广告")));
             Assert.DoesNotContain("button 审核通过", screen);
             Assert.Equal(ads, Ads(phone));
+            Assert.Equal(100 - ads, phone.Store.Balance(UserId));
 
             phone.Run("back");
             screen = phone.Run("tab 2");
