@@ -272,6 +272,33 @@ namespace TALVITIA.Tests
         }
 
         [Fact]
+        public void AnApprovedPlanWaitingForItsSendDateIsPausedAndContinued()
+        {
+            using var phone = PhoneWith(100, seed => seed["SendPlan"] = new JsonArray(new JsonObject
+            {
+                ["planId"] = Guid.NewGuid().ToString(), ["userId"] = UserId.ToString(), ["companyId"] = "30000000-0000-0000-0000-000000000002",
+                ["messageText"] = Text, ["createDate"] = DateTimeOffset.Now.ToString("o"), ["sendDate"] = DateTimeOffset.Now.AddDays(7).ToString("o"),
+                ["sendState"] = 1, ["sendStateText"] = "待发送", ["planCount"] = 1, ["completeCount"] = 0,
+            }));
+            SignIn(phone);
+            string screen = OpenPlans(phone);
+            Assert.Contains("label 暂停", screen);
+            Assert.Contains("label 作废", screen);
+            Assert.DoesNotContain("label 继续", screen);
+            Assert.DoesNotContain("label 删除", screen);
+            Assert.Contains("-- alert: 是否暂停当前计划？", Hold(phone, "label 暂停"));
+            screen = phone.Answer("accept");
+            Assert.Contains("label 已暂停", screen);
+            Assert.Contains("label 继续", screen);
+            Assert.DoesNotContain("label 作废", screen);
+            Assert.Contains("-- alert: 是否继续运行当前计划？", Hold(phone, "label 继续"));
+            screen = phone.Answer("accept");
+            Assert.Contains("label 待发送", screen);
+            Assert.Contains("label 暂停", screen);
+            Assert.Equal(0, Ads(phone));
+        }
+
+        [Fact]
         public void APlanPausedForCreditsContinuesAndChargesEachRecipientOnce()
         {
             using var phone = PhoneWith(1);
