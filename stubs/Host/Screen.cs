@@ -68,8 +68,10 @@ namespace TALVITIA.StandIn.Host
                 MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => dialogs.Add(args));
                 MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => dialogs.Add(args));
                 // A second start in the same process (a test's "next start"): the app registers
-                // its routes again, and popups of the last run are gone with its process.
+                // its routes again, and popups of the last run, and its handlers of their events,
+                // are gone with its process.
                 typeof(Routing).GetMethod("Clear", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+                PopupNavigation.Instance.GetType().GetField("Popped", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(PopupNavigation.Instance, null);
                 while (PopupNavigation.Instance.PopupStack.Count > 0)
                 {
                     PopupNavigation.Instance.PopAsync(false);
