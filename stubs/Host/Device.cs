@@ -182,7 +182,10 @@ namespace TALVITIA.StandIn.Host
         }
     }
 
-    /// <summary>Counts the app's HTTP requests in flight (HttpClient's activities).</summary>
+    /// <summary>
+    /// Counts the app's HTTP requests in flight (HttpClient's activities). Idle also needs an empty
+    /// thread-pool queue: on a busy machine a request's start or its awaiting code can still be queued there.
+    /// </summary>
     static class HttpWatch
     {
         static int inFlight;
@@ -211,7 +214,8 @@ namespace TALVITIA.StandIn.Host
             lastChange = DateTime.UtcNow;
         }
 
-        public static bool IsIdle(TimeSpan quiet) => Volatile.Read(ref inFlight) <= 0 && DateTime.UtcNow - lastChange >= quiet;
+        public static bool IsIdle(TimeSpan quiet) => Volatile.Read(ref inFlight) <= 0 && DateTime.UtcNow - lastChange >= quiet
+            && ThreadPool.PendingWorkItemCount == 0;
     }
 
     /// <summary>What Forms asks of a platform: the UI thread, timers, named sizes; no native views.</summary>

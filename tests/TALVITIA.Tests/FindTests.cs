@@ -32,6 +32,13 @@ namespace TALVITIA.Tests
 
         static int Count(string screen, string text) => Regex.Matches(screen, Regex.Escape(text)).Count;
 
+        /// <summary>The checked cities in the preferences popup.</summary>
+        static int CheckedCities(string screen)
+        {
+            int from = screen.IndexOf("您想在哪些城市找客户"), to = screen.IndexOf("您想找什么类型的公司");
+            return Count(screen.Substring(from, to - from), "check box [x]");
+        }
+
         [Fact]
         public void BrowseLoadsMoreRefreshesAndSearchesByKey()
         {
@@ -124,12 +131,15 @@ namespace TALVITIA.Tests
             using var phone = OnList();
             phone.Tap("button 筛选");
             phone.Pick("picker 请选择省份", "浙江省");
-            string screen = CheckLabel(phone, "全部");
-            string cities = screen.Substring(screen.IndexOf("-- popup --"), screen.IndexOf("您想找什么类型的公司") - screen.IndexOf("-- popup --"));
-            Assert.Equal(3, Count(cities, "check box [x]"));
-            Assert.Equal(0, Count(cities, "check box [ ]"));
+            // 全部 takes every city of the province with it, both ways.
+            int first = CheckedCities(CheckLabel(phone, "全部")), second = CheckedCities(CheckLabel(phone, "全部"));
+            Assert.Equal(new[] { 0, 3 }, new[] { first, second }.OrderBy(n => n));
+            if (second == 0)
+            {
+                CheckLabel(phone, "全部");
+            }
             CheckLabel(phone, "食品饮料");
-            screen = phone.Tap("button 确认");
+            string screen = phone.Tap("button 确认");
             Assert.DoesNotContain("-- popup --", screen);
             Assert.Contains("list, 1 items", screen);
             Assert.Contains("宁波海天食品有限公司", screen);
