@@ -111,14 +111,11 @@ namespace TALVITIA
             {
                 //登录App启动页面，
                 App.IsUserLoggedIn = true;
-                // The shell is set before the permission request so Shell.Current resolves to this
-                // AppShell when its tabs are looked up below.
-                Application.Current.MainPage = new AppShell();
                 //获取功能权限
                 IEnumerable<Func> funcs = await new TALVITIAClient<Func>("RoleFuncAuth").GetListAsync();
 
                 // Rebuilt on every login. A FuncId returned twice makes Add throw, which falls to
-                // the alert and leaves the tabs as declared.
+                // the alert before the shell is shown.
                 Funcs = new Dictionary<string, Func>();
                 if (funcs != null)
                 {
@@ -127,6 +124,10 @@ namespace TALVITIA
                         Funcs.Add(func.FuncId, func);
                     }
                 }
+
+                // The shell is set once the permissions are loaded, so its first tab finds Funcs,
+                // and before its tabs are looked up below, so Shell.Current resolves to this AppShell.
+                Application.Current.MainPage = new AppShell();
 
                 // Keys are permission codes from the RoleFuncAuth list; a tab shows only if the
                 // user's role returns that code. Renaming a key hides its tab.
