@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Diagnostics.Tracing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -183,32 +184,36 @@ namespace TALVITIA.StandIn.Host
     }
 
     /// <summary>Counts the app's HTTP requests in flight (HttpClient's activities).</summary>
-    static class HttpWatch
+    /// <summary>
+    /// HTTP requests in flight, from HttpClient's own telemetry: RequestStop comes once the response
+    /// body is read, just before the awaiting app code resumes.
+    /// </summary>
+    sealed class HttpWatch : EventListener
     {
         static int inFlight;
-        static bool started;
+        static HttpWatch listener;
         static DateTime lastChange = DateTime.UtcNow;
-        static readonly ActivityListener listener = new ActivityListener
-        {
-            ShouldListenTo = source => source.Name == "System.Net.Http",
-            Sample = (ref ActivityCreationOptions<ActivityContext> options) => ActivitySamplingResult.AllData,
-            ActivityStarted = activity => Change(1),
-            ActivityStopped = activity => Change(-1)
-        };
 
         public static void Start()
         {
-            if (!started)
+            listener ??= new HttpWatch();
+        }
+
+        protected override void OnEventSourceCreated(EventSource source)
+        {
+            if (source.Name == "System.Net.Http")
             {
-                started = true;
-                ActivitySource.AddActivityListener(listener);
+                EnableEvents(source, EventLevel.Informational);
             }
         }
 
-        static void Change(int delta)
+        protected override void OnEventWritten(EventWrittenEventArgs e)
         {
-            Interlocked.Add(ref inFlight, delta);
-            lastChange = DateTime.UtcNow;
+            if (e.EventName == "RequestStart" || e.EventName == "RequestStop")
+            {
+                Interlocked.Add(ref inFlight, e.EventName == "RequestStart" ? 1 : -1);
+                lastChange = DateTime.UtcNow;
+            }
         }
 
         public static bool IsIdle(TimeSpan quiet) => Volatile.Read(ref inFlight) <= 0 && DateTime.UtcNow - lastChange >= quiet;
