@@ -75,7 +75,16 @@ namespace TALVITIA.StandIn.Host
                     PopupNavigation.Instance.PopAsync(false);
                 }
                 deviceMark = DeviceActions().Count;
-                new App();
+                var app = new App();
+                // As a renderer does: a new main page's shown tab is built once the UI thread is free
+                // (even while the app awaits the server), not only when the app is idle.
+                app.PropertyChanged += (sender, e) =>
+                {
+                    if (e.PropertyName == nameof(Application.MainPage))
+                    {
+                        ui.Post(_ => Guard(Displayed, null), null);
+                    }
+                };
                 return true;
             });
             Settle();

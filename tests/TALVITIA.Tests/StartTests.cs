@@ -91,7 +91,9 @@ namespace TALVITIA.Tests
         {
             using var phone = new Phone();
             // Titles come from the server (管理客户, not the shell's 客户); only staff is granted 运营后台.
-            Assert.Contains(tabs, phone.SignIn(mobile, password));
+            string screen = phone.SignIn(mobile, password);
+            Assert.Contains(tabs, screen);
+            Assert.DoesNotContain("app error", screen);
         }
 
         [Fact]
