@@ -90,7 +90,8 @@ namespace TALVITIA.Tests
         public void SignInWithPasswordShowsTheGrantedTabs(string mobile, string password, string tabs)
         {
             using var phone = new Phone();
-            // Titles come from the server (管理客户, not the shell's 客户); only staff is granted 运营后台.
+            // Titles come from the server (管理客户, not the shell's 客户); only staff is granted 运营后台,
+            // told apart by the session header's token alone (RoleFuncAuth).
             string screen = phone.SignIn(mobile, password);
             Assert.Contains(tabs, screen);
             Assert.DoesNotContain("app error", screen);
