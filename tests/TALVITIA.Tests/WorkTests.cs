@@ -100,7 +100,7 @@ namespace TALVITIA.Tests
 
         static List<string> Percentages(string screen) => Regex.Matches(screen, @"label (\d+(\.\d)?%)").Select(m => m.Groups[1].Value).ToList();
 
-        static string Photo()
+        static string PhotoFile()
         {
             string path = Path.Combine(Path.GetTempPath(), "talvitia-photo-" + Guid.NewGuid() + ".png");
             using var bitmap = new SKBitmap(1500, 1000);
@@ -375,7 +375,7 @@ namespace TALVITIA.Tests
         [Fact]
         public void PostersAreCreatedWithAPhotoEditedViewedAndDeleted()
         {
-            string photo = Photo();
+            string photo = PhotoFile();
             StandInMedia.ChooseFile = () => Task.FromResult(photo);
             try
             {
@@ -426,7 +426,7 @@ namespace TALVITIA.Tests
         [Fact]
         public void PosterSaveWaitsForAPhotoAndReportsARefusal()
         {
-            string photo = Photo();
+            string photo = PhotoFile();
             StandInMedia.ChooseFile = () => Task.FromResult(photo);
             try
             {
