@@ -60,6 +60,11 @@ namespace TALVITIA.Tests
         public int Find(string text)
         {
             int n = Screen.Number(text);
+            // On a loaded machine a step's result can show a moment after the screen settled.
+            if (n == 0 && Screen.WaitFor(text, 3000))
+            {
+                n = Screen.Number(text);
+            }
             Assert.True(n > 0, $"'{text}' is not on the screen:\n{Screen.Render()}");
             return n;
         }

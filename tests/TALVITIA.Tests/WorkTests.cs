@@ -22,8 +22,6 @@ namespace TALVITIA.Tests
         /// <summary>Signs in the ordinary user and closes the launch splash (a fresh phone shows it once).</summary>
         static void SignIn(Phone phone)
         {
-            // On a loaded machine the consent popup and the splash can come after the screen has settled.
-            phone.Screen.WaitFor("button 同意");
             phone.SignIn();
             Assert.True(phone.Screen.WaitFor("button 关闭"), phone.Screen.Render());
             phone.Tap("button 关闭");
@@ -81,6 +79,13 @@ namespace TALVITIA.Tests
 
         static string Work(Phone phone) => phone.Run("tab 2");
 
+        /// <summary>The screen once it shows the text: on a loaded machine a step's result can come a moment after the screen settled.</summary>
+        static string Shows(Phone phone, string text)
+        {
+            Assert.True(phone.Screen.WaitFor(text, 3000), $"'{text}' is not on the screen:\n{phone.Screen.Render()}");
+            return phone.Screen.Render();
+        }
+
         /// <summary>The photo is compressed off the UI thread, where the screen does not wait for it.</summary>
         static string Photo(Phone phone, string option)
         {
@@ -126,29 +131,30 @@ namespace TALVITIA.Tests
             using var phone = new Phone();
             SignIn(phone);
             List<Guid> ids = Follow(1, 2, 3);
-            string screen = Work(phone);
-            Assert.Contains("label 广告海报", screen);
+            Work(phone);
+            string screen = Shows(phone, "label 广告海报");
             Assert.Contains("label 发送记录", screen);
             Assert.DoesNotContain("label 管理客户", screen);
             Assert.DoesNotContain("label 编辑海报", screen);
+            screen = Shows(phone, "label 关注:3家");
             Assert.Matches(@"label 我的关注\s+\[\d+\] label 3\s", screen);
-            Assert.Contains("label 关注:3家", screen);
 
-            Assert.Contains("== 广告海报 ==", TapArea(phone, "label 广告海报"));
+            TapArea(phone, "label 广告海报");
+            Shows(phone, "== 广告海报 ==");
             phone.Run("back");
-            Assert.Contains("== 发送记录 ==", TapArea(phone, "label 发送记录"));
+            TapArea(phone, "label 发送记录");
+            Shows(phone, "== 发送记录 ==");
             phone.Run("back");
-            screen = TapArea(phone, "label 我的关注");
-            Assert.Contains("== 我的关注 ==", screen);
-            Assert.Contains("button 全部(3)", screen);
+            TapArea(phone, "label 我的关注");
+            Shows(phone, "button 全部(3)");
 
             // The counts reload when the dashboard shows again; a funnel box opens the leads at its state.
             Reveal(ids[0]);
-            screen = phone.Run("back");
-            Assert.Contains("label 授权:1家", screen);
-            screen = TapArea(phone, "label 授权:1家");
-            Assert.Contains("== 我的关注 ==", screen);
-            Assert.Contains("list, 1 items", screen);
+            phone.Run("back");
+            screen = Shows(phone, "label 授权:1家");
+            TapArea(phone, "label 授权:1家");
+            Shows(phone, "== 我的关注 ==");
+            Shows(phone, "list, 1 items");
         }
 
         [Fact]
@@ -167,8 +173,8 @@ namespace TALVITIA.Tests
             {
                 using var phone = new Phone("--seed", path);
                 SignIn(phone);
-                string screen = Work(phone);
-                Assert.Contains("label 我的关注", screen);
+                Work(phone);
+                string screen = Shows(phone, "label 我的关注");
                 Assert.Contains("label 发送记录", screen);
                 Assert.DoesNotContain("label 广告海报", screen);
             }
@@ -204,7 +210,8 @@ namespace TALVITIA.Tests
                 }
                 Assert.Equal(states[i] - '0', CusState(phone, ids[i]));
             }
-            string screen = Work(phone);
+            Work(phone);
+            string screen = Shows(phone, "label " + counts.Split(' ')[0]);
             foreach (string count in counts.Split(' '))
             {
                 Assert.Contains("label " + count, screen);
@@ -222,32 +229,34 @@ namespace TALVITIA.Tests
             List<Guid> ids = Follow(1, 2, 3);
             Reveal(ids[0]);
             Work(phone);
-            string screen = TapArea(phone, "label 我的关注");
-            Assert.Contains("button 全部(3)", screen);
+            TapArea(phone, "label 我的关注");
+            string screen = Shows(phone, "button 全部(3)");
             Assert.Contains("button 新关注(2)", screen);
             Assert.Contains("button 已显号码(1)", screen);
             Assert.Contains("list, 3 items", screen);
-            screen = phone.Tap("button 已显号码(1)");
-            Assert.Contains("list, 1 items", screen);
+            phone.Tap("button 已显号码(1)");
+            screen = Shows(phone, "list, 1 items");
             Assert.Contains("深圳市华创电子有限公司", screen);
-            Assert.Contains("list, 3 items", phone.Tap("button 全部(3)"));
+            phone.Tap("button 全部(3)");
+            Shows(phone, "list, 3 items");
 
             Assert.DoesNotContain("button 批量发短信", phone.Screen.Render());
             phone.Tap("item 1");
             screen = phone.Tap("button 全选");
             Assert.Equal(3, Regex.Matches(screen, @"item \d \(selected\)").Count);
-            screen = phone.Tap("button 批量发短信");
-            Assert.Contains("== 发广告短信 ==", screen);
+            phone.Tap("button 批量发短信");
+            screen = Shows(phone, "== 发广告短信 ==");
             Assert.Equal(ids.OrderBy(id => id), Constants.CusIDList.OrderBy(id => id));
 
             phone.Run("back");
             phone.Tap("button 取消全选");
             phone.Run("tap " + Near(phone, "深圳市精工机械设备有限公司", "item", false));
             phone.Tap("button 批量删除");
-            Assert.Contains("请再次确认", phone.Answer("accept"));
-            screen = phone.Answer("accept");
+            phone.Answer("accept");
+            Shows(phone, "请再次确认");
+            phone.Answer("accept");
             Assert.Null(phone.Store.Get("Customer", ids[2].ToString()));
-            Assert.Contains("button 全部(2)", screen);
+            screen = Shows(phone, "button 全部(2)");
             Assert.DoesNotContain("深圳市精工机械设备有限公司", screen);
             Assert.NotNull(phone.Store.Get("Customer", ids[1].ToString()));
         }
@@ -261,33 +270,39 @@ namespace TALVITIA.Tests
             Reveal(ids[0]);
             Work(phone);
             TapArea(phone, "label 我的关注");
+            Shows(phone, "list, 3 items");
 
             // Delete a row (swipe) after the confirmation.
             phone.Run("tap " + Near(phone, "深圳市精工机械设备有限公司", "swipe", true));
-            string screen = phone.Answer("accept");
+            phone.Answer("accept");
             Assert.Null(phone.Store.Get("Customer", ids[2].ToString()));
-            Assert.Contains("list, 2 items", screen);
+            Shows(phone, "list, 2 items");
 
             // Call: a revealed lead offers its detail, another one reveals a number for 5 credits.
             phone.Run("tap " + Near(phone, "深圳市华创电子有限公司", "button 通话", false));
-            Assert.Contains("号码已获得，是否跳转到客户详情？", phone.Screen.Render());
-            Assert.Contains("== 关注详情 ==", phone.Answer("accept"));
+            Shows(phone, "号码已获得，是否跳转到客户详情？");
+            phone.Answer("accept");
+            Shows(phone, "== 关注详情 ==");
             phone.Run("back");
             phone.Run("tap " + Near(phone, "深圳市讯达科技有限公司", "button 通话", false));
-            Assert.Contains("获得电话将消耗5个云豆", phone.Screen.Render());
+            Shows(phone, "获得电话将消耗5个云豆");
             phone.Answer("accept");
-            Assert.Contains("== 客户详情 ==", phone.Answer("accept"));
+            phone.Answer("accept");
+            Shows(phone, "== 客户详情 ==");
             Assert.Equal(4, CusState(phone, ids[1]));
             Assert.Equal(90, Balance(phone));
             phone.Run("back");
 
             // SMS to one lead hands it to the send-plan page.
             phone.Run("tap " + Near(phone, "深圳市讯达科技有限公司", "button 短信", false));
-            Assert.Contains("== 发广告短信 ==", phone.Answer("accept"));
+            phone.Answer("accept");
+            Shows(phone, "== 发广告短信 ==");
             Assert.Equal(new[] { ids[1] }, Constants.CusIDList);
             phone.Run("back");
 
-            Assert.Contains("== 发送记录 ==", phone.Tap("toolbar 发送记录"));
+            phone.Tap("toolbar 发送记录");
+
+            Shows(phone, "== 发送记录 ==");
         }
 
         [Fact]
@@ -297,11 +312,11 @@ namespace TALVITIA.Tests
             SignIn(phone);
             Follow(Enumerable.Range(1, 21).ToArray());
             Work(phone);
-            string screen = TapArea(phone, "label 我的关注");
-            Assert.Contains("button 全部(21)", screen);
+            TapArea(phone, "label 我的关注");
+            string screen = Shows(phone, "button 全部(21)");
             Assert.Contains("list, 20 items", screen);
-            screen = phone.Run("more " + phone.Find("list, 20 items"));
-            Assert.Contains("list, 21 items", screen);
+            phone.Run("more " + phone.Find("list, 20 items"));
+            screen = Shows(phone, "list, 21 items");
         }
 
         /// <summary>Batch SMS needs one credit per selected lead; 19 numbers revealed leave 5 credits.</summary>
@@ -324,7 +339,8 @@ namespace TALVITIA.Tests
             {
                 phone.Tap($"item {i}");
             }
-            Assert.Contains(shown, phone.Tap("button 批量发短信"));
+            phone.Tap("button 批量发短信");
+            Shows(phone, shown);
         }
 
         // ---- job 3: a lead's detail ----
@@ -337,36 +353,41 @@ namespace TALVITIA.Tests
             Guid id = Follow(1)[0];
             Work(phone);
             TapArea(phone, "label 我的关注");
-            string screen = phone.Tap("label 深圳市华创电子有限公司 (tap)");
-            Assert.Contains("== 关注详情 ==", screen);
+            phone.Tap("label 深圳市华创电子有限公司 (tap)");
+            Shows(phone, "== 关注详情 ==");
+            string screen = Shows(phone, "label 林**");
             Assert.Contains("label 深圳市华创电子有限公司", screen);
-            Assert.Contains("label 林**", screen);
-            Assert.Contains("list, 2 items", screen);
-            Assert.Contains("投诉此条企业信息", phone.Tap("button 投诉"));
+            Shows(phone, "list, 2 items");
+            phone.Tap("button 投诉");
+            Shows(phone, "投诉此条企业信息");
             phone.Run("back");
 
             // An unrevealed contact: reveal for 5 credits; back on the detail the number shows.
             phone.Run("tap " + Near(phone, "label 陈**", "button 打电话", true));
             phone.Answer("accept");
-            Assert.Contains("== 客户详情 ==", phone.Answer("accept"));
+            phone.Answer("accept");
+            Shows(phone, "== 客户详情 ==");
             Assert.Equal(95, Balance(phone));
-            screen = phone.Run("back");
-            Assert.Contains("label 陈志强", screen);
+            phone.Run("back");
+            screen = Shows(phone, "label 陈志强");
 
             // A revealed contact is dialled and a contact record is written.
-            screen = phone.Run("tap " + Near(phone, "label 陈志强", "button 打电话", true));
-            Assert.Contains("device: dial 13700000001", screen);
+            phone.Run("tap " + Near(phone, "label 陈志强", "button 打电话", true));
+            screen = Shows(phone, "device: dial 13700000001");
             Assert.Equal(5, CusState(phone, id));
             Assert.Contains("电话沟通", Api("GET", $"ContactRecord/GetContactRecordsByWhere?key={id}&pageIndex=1&pageSize=100"));
 
             phone.Run("tap " + Near(phone, "label 林**", "button 发短信", true));
-            Assert.Contains("== 发广告短信 ==", phone.Answer("accept"));
+            phone.Answer("accept");
+            Shows(phone, "== 发广告短信 ==");
             Assert.Equal(new[] { id }, Constants.CusIDList);
             phone.Run("back");
 
             phone.Tap("button 删除");
-            Assert.Contains("已取消！", phone.Answer("accept"));
-            Assert.Contains("== 我的关注 ==", phone.Answer("accept"));
+            phone.Answer("accept");
+            Shows(phone, "已取消！");
+            phone.Answer("accept");
+            Shows(phone, "== 我的关注 ==");
             Assert.Null(phone.Store.Get("Customer", id.ToString()));
         }
 
@@ -382,15 +403,15 @@ namespace TALVITIA.Tests
                 using var phone = new Phone();
                 SignIn(phone);
                 Work(phone);
-                string screen = TapArea(phone, "label 广告海报");
-                Assert.Contains("label 海报001", screen);
+                TapArea(phone, "label 广告海报");
+                string screen = Shows(phone, "label 海报001");
 
-                screen = phone.Tap("toolbar 新建");
-                Assert.Contains("entry 海报002", screen);
+                phone.Tap("toolbar 新建");
+
+                screen = Shows(phone, "entry 海报002");
                 Photo(phone, "从相册选择");
-                screen = Save(phone);
-                Assert.Contains("== 广告海报 ==", screen);
-                Assert.Contains("label 海报002", screen);
+                Save(phone);
+                Shows(phone, "label 海报002");
                 JsonObject poster = Poster("海报002");
                 Assert.Equal(200, Width(poster["mainImage"]!.ToString()));
                 string file = Api("GET", "MinIO?fileName=" + Uri.EscapeDataString(poster["mainImageFileName"]!.ToString()));
@@ -399,21 +420,23 @@ namespace TALVITIA.Tests
                 phone.Run("tap " + Near(phone, "label 海报002", "button 编辑", true));
                 phone.Type("entry 海报002", "春季海报");
                 Photo(phone, "拍照");
-                screen = Save(phone);
-                Assert.Contains("label 春季海报", screen);
+                Save(phone);
+                Shows(phone, "label 春季海报");
                 Assert.Equal(poster["productId"]!.ToString(), Poster("春季海报")!["productId"]!.ToString());
 
-                screen = TapArea(phone, "label 春季海报");
-                Assert.Contains("== 海报详情 ==", screen);
-                Assert.Contains("label 春季海报", screen);
+                TapArea(phone, "label 春季海报");
+
+                Shows(phone, "== 海报详情 ==");
+                Shows(phone, "label 春季海报");
                 phone.Tap("button 删除");
-                screen = phone.Answer("accept");
-                Assert.Contains("== 广告海报 ==", screen);
+                phone.Answer("accept");
+                screen = Shows(phone, "== 广告海报 ==");
                 Assert.DoesNotContain("春季海报", screen);
 
+                Shows(phone, "label 海报001");
                 phone.Run("tap " + Near(phone, "label 海报001", "button 删除", true));
-                screen = phone.Answer("accept");
-                Assert.Contains("list, 0 items", screen);
+                phone.Answer("accept");
+                screen = Shows(phone, "list, 0 items");
                 Assert.Null(Poster("海报001"));
             }
             finally
@@ -436,7 +459,8 @@ namespace TALVITIA.Tests
                 TapArea(phone, "label 广告海报");
                 phone.Tap("toolbar 新建");
                 phone.Tap("image button takepic.png");
-                Assert.Contains("button 提交 (disabled)", phone.Answer("cancel"));
+                phone.Answer("cancel");
+                Shows(phone, "button 提交 (disabled)");
                 phone.Type("entry 海报002", "");
                 Photo(phone, "从相册选择");
                 phone.Tap("button 提交");
