@@ -185,7 +185,7 @@ namespace TALVITIA.Views
             return label;
         }
 
-        private sealed partial class fo
+        internal sealed partial class fo
         {
             /// <summary>
             /// Builds one customer card for the send-plan list: a SwipeView whose right swipe
@@ -252,6 +252,19 @@ namespace TALVITIA.Views
                 tapGesture.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
                 frame.GestureRecognizers.Add(tapGesture);
 
+                FillCustomerCard(grid);
+
+                frame.Content = grid;
+                outerStack.Children.Add(frame);
+                swipeView.Content = outerStack;
+                return swipeView;
+            }
+
+            /// <summary>
+            /// The customer card's grid: logo, name, tags and counts, contact, mobile, province and city.
+            /// </summary>
+            internal static void FillCustomerCard(Grid grid)
+            {
                 grid.HorizontalOptions = LayoutOptions.FillAndExpand;
                 grid.RowSpacing = 5d;
                 grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(32) });
@@ -328,11 +341,6 @@ namespace TALVITIA.Views
                 infoStack.Children.Add(CreateInfoLabel("Province", LayoutOptions.EndAndExpand));
                 infoStack.Children.Add(CreateInfoLabel("City", LayoutOptions.End));
                 grid.Children.Add(infoStack);
-
-                frame.Content = grid;
-                outerStack.Children.Add(frame);
-                swipeView.Content = outerStack;
-                return swipeView;
             }
 
             private static Label CreateTagLabel(string visiblePath, string textPath, string stringFormat = null)
@@ -352,7 +360,7 @@ namespace TALVITIA.Views
                 return label;
             }
 
-            private static Label CreateInfoLabel(string textPath, LayoutOptions horizontalOptions)
+            internal static Label CreateInfoLabel(string textPath, LayoutOptions horizontalOptions)
             {
                 var label = new Label
                 {

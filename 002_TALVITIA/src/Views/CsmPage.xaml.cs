@@ -145,85 +145,12 @@ namespace TALVITIA.Views
                     CreateSwipeItem("btnDelete", Color.Red, "删除", Color.White)
                 };
 
-                var grid = new Grid
-                {
-                    StyleId = "gvComType",
-                    RowSpacing = 5,
-                    HorizontalOptions = LayoutOptions.FillAndExpand
-                };
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(32) });
-                grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
+                var grid = new Grid { StyleId = "gvComType" };
+                CreateSendPlanPage.fo.FillCustomerCard(grid);
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-                grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-
-                var companyImage = new Image
-                {
-                    Source = "company.png",
-                    Aspect = Aspect.AspectFill,
-                    HorizontalOptions = LayoutOptions.Center,
-                    VerticalOptions = LayoutOptions.Center,
-                    WidthRequest = 32
-                };
-                Grid.SetColumn(companyImage, 0);
-                Grid.SetRow(companyImage, 0);
-                Grid.SetRowSpan(companyImage, 2);
-                grid.Children.Add(companyImage);
-
-                //名称
-                var nameLabel = new Label
-                {
-                    VerticalOptions = LayoutOptions.Center,
-                    HorizontalOptions = LayoutOptions.StartAndExpand,
-                    LineBreakMode = LineBreakMode.NoWrap,
-                    TextColor = Color.Black,
-                    FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))
-                };
-                nameLabel.SetBinding(Label.TextProperty, "CusName");
-                Grid.SetColumn(nameLabel, 1);
-                Grid.SetRow(nameLabel, 0);
-                grid.Children.Add(nameLabel);
-
-                //标签
-                var tagStack = new StackLayout
-                {
-                    VerticalOptions = LayoutOptions.Center,
-                    Orientation = StackOrientation.Horizontal,
-                    HorizontalOptions = LayoutOptions.FillAndExpand
-                };
-                Grid.SetColumn(tagStack, 1);
-                Grid.SetRow(tagStack, 1);
-                tagStack.Children.Add(CreateTagLabel("IsHasTag1", "Tag1"));
-                tagStack.Children.Add(CreateTagLabel("IsHasTag2", "Tag2"));
-                tagStack.Children.Add(CreateTagLabel("IsHasTag3", "Tag3"));
-                tagStack.Children.Add(CreateTagLabel("IsHasTag4", "Tag4"));
-                tagStack.Children.Add(CreateTagLabel("IsHasTag5", "Tag5"));
-                tagStack.Children.Add(CreateTagLabel("IsHasTag6", "Tag6"));
-                tagStack.Children.Add(CreateTagLabel("IsHasBoss", "BossCount", "负责人{0}人"));
-                tagStack.Children.Add(CreateTagLabel("IsHasBuyer", "BuyerCount", "采购{0}人"));
-                tagStack.Children.Add(CreateTagLabel("IsHasSales", "SalesCount", "销售{0}人"));
-                tagStack.Children.Add(CreateTagLabel("IsHasOther", "OtherCount", "其他{0}人"));
-                grid.Children.Add(tagStack);
-
-                //联系人、手机、省市
-                var infoStack = new StackLayout
-                {
-                    Orientation = StackOrientation.Horizontal,
-                    VerticalOptions = LayoutOptions.Center,
-                    HorizontalOptions = LayoutOptions.FillAndExpand
-                };
-                Grid.SetColumn(infoStack, 0);
-                Grid.SetColumnSpan(infoStack, 2);
-                Grid.SetRow(infoStack, 2);
-                infoStack.Children.Add(CreateInfoLabel("ContactsDisplay", LayoutOptions.Start));
-                infoStack.Children.Add(CreateInfoLabel("MobileDisplay", LayoutOptions.Start));
-                infoStack.Children.Add(CreateInfoLabel("Province", LayoutOptions.EndAndExpand));
-                infoStack.Children.Add(CreateInfoLabel("City", LayoutOptions.End));
-                grid.Children.Add(infoStack);
 
                 //发送状态
-                var sendStateLabel = CreateInfoLabel("SendState", LayoutOptions.Start);
+                var sendStateLabel = CreateSendPlanPage.fo.CreateInfoLabel("SendState", LayoutOptions.Start);
                 Grid.SetColumn(sendStateLabel, 0);
                 Grid.SetColumnSpan(sendStateLabel, 2);
                 Grid.SetRow(sendStateLabel, 3);
@@ -280,35 +207,6 @@ namespace TALVITIA.Views
                 item.SetBinding(SwipeItemView.CommandProperty, CreateViewModelBinding(commandPath));
                 item.SetBinding(SwipeItemView.CommandParameterProperty, ".");
                 return item;
-            }
-
-            private static Label CreateTagLabel(string visiblePath, string textPath, string stringFormat = null)
-            {
-                var label = new Label
-                {
-                    FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
-                    BackgroundColor = Color.FromRgb(238, 238, 238),
-                    VerticalOptions = LayoutOptions.Start,
-                    HorizontalOptions = LayoutOptions.Start
-                };
-                label.SetBinding(VisualElement.IsVisibleProperty, visiblePath);
-                label.SetBinding(Label.TextProperty, textPath, stringFormat: stringFormat);
-                label.SetDynamicResource(Label.TextColorProperty, "LabelTextColor");
-                return label;
-            }
-
-            private static Label CreateInfoLabel(string textPath, LayoutOptions horizontalOptions)
-            {
-                var label = new Label
-                {
-                    LineBreakMode = LineBreakMode.NoWrap,
-                    VerticalOptions = LayoutOptions.Center,
-                    HorizontalOptions = horizontalOptions,
-                    FontSize = 13
-                };
-                label.SetBinding(Label.TextProperty, textPath);
-                label.SetDynamicResource(Label.TextColorProperty, "LabelTextColor");
-                return label;
             }
         }
     }
