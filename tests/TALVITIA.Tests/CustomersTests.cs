@@ -19,10 +19,7 @@ namespace TALVITIA.Tests
             var phone = new Phone();
             setup?.Invoke(new Api());
             phone.SignIn();
-            if (phone.Screen.Number("button 关闭") > 0)
-            {
-                phone.Tap("button 关闭");
-            }
+            phone.CloseSplash();
             Assert.Contains("== 管理客户 ==", phone.Run("tab 3"));
             return phone;
         }

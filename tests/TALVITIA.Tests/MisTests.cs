@@ -19,10 +19,8 @@ namespace TALVITIA.Tests
         static Phone Staff()
         {
             var phone = new Phone();
-            if (phone.SignIn(Phone.Staff, Phone.StaffPassword).Contains("button 关闭"))
-            {
-                phone.Tap("button 关闭");
-            }
+            phone.SignIn(Phone.Staff, Phone.StaffPassword);
+            phone.CloseSplash();
             Assert.Contains("== 运营后台 ==", phone.Run("tab 5"));
             return phone;
         }

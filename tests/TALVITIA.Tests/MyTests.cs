@@ -20,11 +20,7 @@ namespace TALVITIA.Tests
         {
             var phone = new Phone();
             phone.SignIn();
-            // The open-screen popup comes up once the home list has loaded.
-            if (phone.Screen.WaitFor("button 关闭", 5000))
-            {
-                phone.Tap("button 关闭");
-            }
+            phone.CloseSplash();
             phone.Run("tab 4");
             return phone;
         }

@@ -91,6 +91,19 @@ namespace TALVITIA.Tests
             return Tap("button 登录");
         }
 
+        /// <summary>
+        /// Closes the launch splash that the home list shows after the first sign-in; each load of
+        /// the list shows it again until one is closed, so every one shown is closed.
+        /// </summary>
+        public void CloseSplash()
+        {
+            Assert.True(Screen.WaitFor("button 关闭", 5000), Screen.Render());
+            while (Screen.Number("button 关闭") > 0)
+            {
+                Tap("button 关闭");
+            }
+        }
+
         public void Dispose()
         {
             Screen.Dispose();

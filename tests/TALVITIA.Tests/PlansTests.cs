@@ -39,7 +39,7 @@ namespace TALVITIA.Tests
         static void SignIn(Phone phone, string mobile = Phone.User, string password = Phone.UserPassword)
         {
             phone.SignIn(mobile, password);
-            phone.Tap("button 关闭");
+            phone.CloseSplash();
         }
 
         /// <summary>Signs out from the tabs and signs in again as another user.</summary>

@@ -24,7 +24,7 @@ namespace TALVITIA.Tests
         static void SignIn(Phone phone)
         {
             phone.SignIn();
-            phone.Tap("button 关闭");
+            phone.CloseSplash();
         }
 
         /// <summary>The server drops the session, as if it had signed out elsewhere or restarted.</summary>

@@ -23,8 +23,7 @@ namespace TALVITIA.Tests
         static void SignIn(Phone phone)
         {
             phone.SignIn();
-            Assert.True(phone.Screen.WaitFor("button 关闭"), phone.Screen.Render());
-            phone.Tap("button 关闭");
+            phone.CloseSplash();
         }
 
         /// <summary>A call to the in-process server in the signed-in user's session (set-up only).</summary>
