@@ -675,7 +675,8 @@ namespace TALVITIA.StandIn.Host
             }
             // The Android keyboard stops at MaxLength.
             input.Text = value.Length > input.MaxLength ? value.Substring(0, input.MaxLength) : value;
-            if (input is SearchBar search)
+            // Android's search view submits no empty text.
+            if (input is SearchBar search && !string.IsNullOrEmpty(input.Text))
             {
                 ((ISearchBarController)search).OnSearchButtonPressed();
             }

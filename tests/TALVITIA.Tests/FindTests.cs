@@ -59,6 +59,11 @@ namespace TALVITIA.Tests
             Assert.Contains("search 华创", screen);
             Assert.Contains("深圳市华创电子有限公司", screen);
             Assert.DoesNotContain("无查询结果", screen);
+            // Clearing the box reloads the companies once.
+            Assert.Contains("list, 2 items", Search(phone, "科技"));
+            screen = Search(phone, "");
+            Assert.Contains("list, 20 items", screen);
+            Assert.Equal(1, Count(screen, "深圳市华创电子有限公司"));
         }
 
         [Fact]
