@@ -192,13 +192,21 @@ namespace TALVITIA.Tests
                 Assert.Contains("== 回复详情 ==", screen);
                 Assert.Contains("image (StreamImageSource)", screen);
                 Assert.Contains("-- prompt: 回复：", phone.Tap("button 回复"));
-                Assert.Contains("image complete.png", phone.Answer("已优化，谢谢反馈"));
+                screen = phone.Answer("已优化，谢谢反馈");
+                Assert.Contains("image complete.png", screen);
+                Assert.Contains("label 已优化，谢谢反馈", screen);
 
                 screen = phone.Run("back");
                 Assert.Contains("list, 0 items", screen);
                 screen = phone.Run("tab 2");
                 Assert.Contains("已处理 *", screen);
                 Assert.Contains("列表加载太慢", screen);
+
+                // The staff user gave this feedback: its detail shows the reply.
+                phone.Run("back");
+                phone.Run("tab 4");
+                phone.Tap("button 意见反馈");
+                Assert.Contains("label 已优化，谢谢反馈", phone.Tap("tap area"));
             }
             finally
             {

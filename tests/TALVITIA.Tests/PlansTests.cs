@@ -149,6 +149,21 @@ namespace TALVITIA.Tests
         }
 
         [Fact]
+        public void SubmittingWithNoRecipientSaysSo()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            phone.Tap("button 发短信");
+            phone.Answer("accept");
+            phone.Type("editor", Text);
+            Hold(phone, "label 移除");
+            Assert.Contains("list, 0 items", phone.Answer("accept"));
+            string screen = phone.Tap("button 提交");
+            Assert.Contains("label 至少要有一个接收人！", screen);
+            Assert.DoesNotContain("-- alert:", screen);
+        }
+
+        [Fact]
         public void TheTextStopsAt104Characters()
         {
             using var phone = new Phone();
