@@ -26,7 +26,14 @@ namespace TALVITIA.Droid
 
 				intent.SetData(Android.Net.Uri.Parse(url));
 
-				_context.StartActivity(intent);
+				// With no app that handles the link the page stays as it is.
+				try
+				{
+					_context.StartActivity(intent);
+				}
+				catch (ActivityNotFoundException)
+				{
+				}
 
 				return true;
 			}
@@ -43,7 +50,13 @@ namespace TALVITIA.Droid
                 intent.SetAction(Intent.ActionView);
                 intent.SetData(request.Url);
 
-                _context.StartActivity(intent);
+                try
+                {
+                    _context.StartActivity(intent);
+                }
+                catch (ActivityNotFoundException)
+                {
+                }
                 return true;
             }
 

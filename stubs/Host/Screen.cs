@@ -393,6 +393,8 @@ namespace TALVITIA.StandIn.Host
                     return "web " + (web.Source is UrlWebViewSource url ? url.Url : web.Source is HtmlWebViewSource ? "(html)" : "");
                 case Image image:
                     return "image " + Source(image.Source);
+                case ActivityIndicator _:
+                    return "activity indicator";
             }
             return null;
         }

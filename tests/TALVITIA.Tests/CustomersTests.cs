@@ -95,6 +95,11 @@ namespace TALVITIA.Tests
             phone.Pick("picker 区县", "南山区");
             phone.Type("entry (请输入联系人)", "李四");
             phone.Type("entry (请输入手机号)", "13612345678");
+            // A save the server refuses keeps the form.
+            phone.Break("POST /api/Customer");
+            phone.Tap("button 提交");
+            Assert.Contains("label 保存失败！", phone.CloseErrors());
+            phone.Break(null);
             string list = phone.Tap("button 提交");
             Assert.Contains("== 管理客户 ==", list);
             Assert.Contains("label 深圳市测试科技有限公司", list);
@@ -181,6 +186,10 @@ namespace TALVITIA.Tests
             phone.Type("entry (请输入联系人姓名", "王五");
             phone.Type("entry (请输入职务)", "采购经理");
             phone.Type("entry (请输入手机号", "13511112222");
+            phone.Break("POST /api/CustomerPerson");
+            phone.Tap("button 提交");
+            Assert.Contains("label 保存失败！", phone.CloseErrors());
+            phone.Break(null);
             screen = phone.Tap("button 提交");
             Assert.Contains("== 客户详情 ==", screen);
             Assert.Contains("list, 2 items", screen);
@@ -213,6 +222,9 @@ namespace TALVITIA.Tests
             phone.Type("entry (请输入联系人姓名", "王五");
             phone.Type("entry (请输入手机号", "13511112222");
             phone.Tap("button 提交");
+            // A report popup closed unsent reloads the contacts once, and the next one again once.
+            phone.Run("tap " + After(phone, "label 王五", "button 投诉"));
+            Assert.Contains("list, 2 items", phone.Run("back"));
 
             Assert.Contains("投诉手机号无效", phone.Run("tap " + After(phone, "label 王五", "button 投诉")));
             Assert.Contains("请选择投诉原因", phone.Tap("button 确认"));
@@ -240,6 +252,11 @@ namespace TALVITIA.Tests
             phone.Pick("date", "2026-12-10");
             phone.Pick("picker 请选择联系方式", "上门拜访");
             phone.Type("editor (请输入沟通记录", "面谈了合作意向");
+            phone.Break("POST /api/ContactRecord");
+            phone.Tap("button 提交");
+            Assert.Contains("-- alert: 销售助手: 保存失败！", phone.CloseErrors());
+            Assert.Contains("== 添加联系记录 ==", phone.Answer("cancel"));
+            phone.Break(null);
             Assert.Contains("保存成功", phone.Tap("button 提交"));
             phone.Answer("cancel");
             string records = phone.Run("tab 2");

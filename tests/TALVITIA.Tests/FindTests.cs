@@ -67,6 +67,39 @@ namespace TALVITIA.Tests
         }
 
         [Fact]
+        public void ServerErrorsLeaveTheListTheDetailAndThePreferencesUsable()
+        {
+            using var phone = OnList();
+            // A failed reload ends the wait, and the next pull loads.
+            phone.Break("GetResourcesByWhere");
+            phone.Run("refresh " + phone.Find("refresh"));
+            Assert.DoesNotContain("activity indicator", phone.CloseErrors());
+            phone.Break(null);
+            Assert.Contains("list, 20 items", phone.Run("refresh " + phone.Find("refresh")));
+
+            // The balance can't be read: the call shows the error on the detail.
+            OpenDetail(phone, "华创");
+            phone.Break("GET /api/Account");
+            Assert.DoesNotContain("app error", phone.Tap("button 打电话"));
+            Assert.Contains("== 企业详情 ==", phone.CloseErrors());
+            phone.Break(null);
+            phone.Run("back");
+
+            // The saved types don't load, then the preferences don't save: the popup stays.
+            phone.Break("GET /api/UserTag");
+            Assert.DoesNotContain("app error", phone.Tap("button 筛选"));
+            Assert.Contains("-- popup --", phone.CloseErrors());
+            phone.Break(null);
+            phone.Tap("button 取消");
+            phone.Tap("button 筛选");
+            phone.Break("POST /api/UserCity");
+            phone.Tap("button 确认");
+            string screen = phone.CloseErrors();
+            Assert.Contains("-- popup --", screen);
+            Assert.Contains("label 保存出错！", screen);
+        }
+
+        [Fact]
         public void SplashShowsOnEachStartUntilClosed()
         {
             using var phone = new Phone();

@@ -56,6 +56,11 @@ namespace TALVITIA.Tests
             Assert.Contains("请选择区县: (none) [西湖区 | 滨江区]", phone.Pick("picker 请选择城市", "杭州市"));
             phone.Pick("picker 请选择区县", "西湖区");
             phone.Type("entry 八卦一路22号", "文三路1号");
+            phone.Break("PUT /api/Company/");
+            phone.Tap("button 提交");
+            Assert.Contains("-- alert: 保存失败！", phone.CloseErrors());
+            phone.Answer("accept");
+            phone.Break(null);
             Assert.Contains("-- alert: 保存成功！", phone.Tap("button 提交"));
             phone.Answer("accept");
 
@@ -202,6 +207,12 @@ namespace TALVITIA.Tests
             phone.Answer("accept");
             phone.Tap("toolbar 反馈");
             phone.Type("editor", "想要导出功能");
+            // A feedback the server refuses stays on the form for another try.
+            phone.Break("POST /api/Feedback");
+            phone.Tap("button 提交");
+            Assert.Contains("-- alert: 保存失败！", phone.CloseErrors());
+            Assert.Contains("editor 想要导出功能", phone.Answer("accept"));
+            phone.Break(null);
             Assert.Contains("想要导出功能", phone.Tap("button 提交"));
             phone.Tap("swipe");
             Assert.Contains("label 无查询结果", phone.Answer("accept"));

@@ -3,7 +3,9 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using TALVITIA.StandIn.Host;
 using TALVITIA.StandIn.Server;
@@ -21,6 +23,9 @@ namespace TALVITIA.Tests
         readonly WebApplication server;
         readonly string settings = Path.Combine(Path.GetTempPath(), "talvitia-" + Guid.NewGuid() + ".json");
         readonly string api;
+        volatile string breakAt;
+        int breakStatus;
+        string breakBody;
 
         public Store Store { get; }
         public Screen Screen { get; private set; }
@@ -29,6 +34,19 @@ namespace TALVITIA.Tests
         {
             Environment.SetEnvironmentVariable("TALVITIA_SETTINGS_FILE", settings);
             server = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" }.Concat(serverArgs).ToArray());
+            server.Use(async (context, next) =>
+            {
+                string auth = context.Request.Headers.Authorization.ToString();
+                string request = $"{context.Request.Method} {context.Request.Path}{context.Request.QueryString} "
+                    + (auth.StartsWith("Basic ") ? Encoding.UTF8.GetString(Convert.FromBase64String(auth.Substring(6))) : "");
+                if (breakAt != null && request.Contains(breakAt))
+                {
+                    context.Response.StatusCode = breakStatus;
+                    await context.Response.WriteAsync(breakBody);
+                    return;
+                }
+                await next();
+            });
             server.StartAsync().GetAwaiter().GetResult();
             Store = server.Services.GetRequiredService<Store>();
             api = server.Urls.First() + "/api/{0}";
@@ -55,6 +73,29 @@ namespace TALVITIA.Tests
         }
 
         public string Run(string command) => Screen.Run(command);
+
+        /// <summary>
+        /// From now on the server answers each request whose method, path and query or Basic
+        /// credential hold the text with this status and body instead of its own, as a failing
+        /// server or network would; Break(null) ends it.
+        /// </summary>
+        public void Break(string request, int status = 500, string body = "")
+        {
+            breakStatus = status;
+            breakBody = body;
+            breakAt = request;
+        }
+
+        /// <summary>Closes the error alerts of the app's shared handler (titled 海帆通); returns the screen after.</summary>
+        public string CloseErrors()
+        {
+            string screen = Screen.Render();
+            while (screen.Contains("-- alert: 海帆通:"))
+            {
+                screen = Answer("cancel");
+            }
+            return screen;
+        }
 
         /// <summary>The number of the first control whose line holds the text.</summary>
         public int Find(string text)

@@ -36,6 +36,9 @@ namespace TALVITIA.Tests
             http.GetAsync(string.Format(Constants.ApiUrl, "Login")).GetAwaiter().GetResult().EnsureSuccessStatusCode();
         }
 
+        /// <summary>The server's reply to a code it could not send.</summary>
+        static string NotSent(string mobile) => "{\"mobile\":\"" + mobile + "\",\"commandResult\":-1,\"commandResultMessage\":\"短信发送失败\"}";
+
         [Fact]
         public void NewerForcedVersionOpensTheStore()
         {
@@ -103,7 +106,11 @@ namespace TALVITIA.Tests
             using var phone = new Phone();
             phone.Tap("button 同意");
             EnterMobile(phone, Phone.User);
-            phone.Tap("button 验证码登录");
+            // A code that isn't sent can be asked for again at once.
+            phone.Break("SendVerifCode", 200, NotSent(Phone.User));
+            Assert.Contains("label 短信发送失败", phone.Tap("button 验证码登录"));
+            phone.Break(null);
+            Assert.Contains("60秒后重新发送", phone.Tap("button 重新发送验证码"));
             phone.Type("entry (请输入验证码)", "0000");
             Assert.Contains("验证码不正确，请重新录入！", phone.Tap("button 下一步"));
             phone.Type("entry", phone.Store.LastCode(Phone.User));
@@ -142,7 +149,10 @@ namespace TALVITIA.Tests
             phone.Tap("button 免费注册");
             phone.Type("entry (请输入手机号)", NewMobile);
             phone.Check("check box");
-            phone.Tap("button 下一步");
+            phone.Break("SendVerifCode", 200, NotSent(NewMobile));
+            Assert.Contains("label 短信发送失败", phone.Tap("button 下一步"));
+            phone.Break(null);
+            Assert.Contains("60秒后重新发送", phone.Tap("button 重新发送验证码"));
             phone.Type("entry (请输入验证码)", phone.Store.LastCode(NewMobile));
             phone.Tap("button 下一步");
             phone.Type("entry (请输入用户名", "测试用户");

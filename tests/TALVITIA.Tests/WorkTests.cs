@@ -318,6 +318,31 @@ namespace TALVITIA.Tests
             screen = Shows(phone, "list, 21 items");
         }
 
+        [Fact]
+        public void LeadsListAndPosterEditSurviveServerErrors()
+        {
+            using var phone = new Phone();
+            SignIn(phone);
+            Follow(1, 2, 3);
+            Work(phone);
+            // The state counts fail, then a page of leads: the pull stays usable and loads later.
+            phone.Break("GetStateCount");
+            Assert.DoesNotContain("app error", TapArea(phone, "label 我的关注"));
+            phone.CloseErrors();
+            phone.Break("GetCustomersByPage");
+            phone.Run("refresh " + phone.Find("refresh"));
+            Assert.DoesNotMatch(@"(refresh|items).*\(disabled\)", phone.CloseErrors());
+            phone.Break(null);
+            Assert.Contains("list, 3 items", phone.Run("refresh " + phone.Find("refresh")));
+
+            // A poster that doesn't load for editing shows the error.
+            phone.Run("back");
+            TapArea(phone, "label 广告海报");
+            Shows(phone, "label 海报001");
+            phone.Break("GET /api/Product/");
+            Assert.DoesNotContain("app error", phone.Run("tap " + Near(phone, "label 海报001", "button 编辑", true)));
+        }
+
         /// <summary>Batch SMS needs one credit per selected lead; 19 numbers revealed leave 5 credits.</summary>
         [Theory]
         [InlineData(5, "== 发广告短信 ==")]

@@ -53,7 +53,9 @@ namespace TALVITIA.Services
             obj.MobileDisplay = "";
             obj.IsAuthorize = true;
             var _client = new TALVITIA.Services.TALVITIAClient<TALVITIA.Models.ContactRecord>("ContactRecord");
-            await _client.CreateAsync(obj);
+            // A save the server refuses reaches the caller as an error, not as saved.
+            if (!await _client.CreateAsync(obj))
+                throw new Exception(string.Empty);
         }
         public async Task Update(TALVITIA.Models.ContactRecord obj, string cusId, string cusPsnId, DateTime contactDate, short contactType, string talkNotes)
         {
@@ -67,7 +69,8 @@ namespace TALVITIA.Services
             obj.ContactTypeName = GetContactTypeName(contactType);
             obj.CusPersonId = Guid.Parse(cusPsnId);
             var _client = new TALVITIA.Services.TALVITIAClient<TALVITIA.Models.ContactRecord>("ContactRecord");
-            await _client.ChangeAsync(obj.RecordId.ToString(), obj);
+            if (!await _client.ChangeAsync(obj.RecordId.ToString(), obj))
+                throw new Exception(string.Empty);
         }
 
         public async Task<bool> CreateAsync(ContactRecord obj)

@@ -421,8 +421,9 @@ namespace TALVITIA.Services
                 }
                 return false;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionHelper.HandlingExceptions(ex);
                 return false;
             }
         }

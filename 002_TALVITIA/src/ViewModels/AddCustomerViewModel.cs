@@ -290,7 +290,11 @@ namespace TALVITIA.ViewModels
             try
             {
                 var client = new TALVITIA.Services.TALVITIAClient<Customer>("Customer");
-                await client.CreateAsync(customer);
+                if (!await client.CreateAsync(customer))
+                {
+                    this.Message = "保存失败！";
+                    return;
+                }
                 this.Message = "保存成功！";
                 await Shell.Current.GoToAsync("..");
             }

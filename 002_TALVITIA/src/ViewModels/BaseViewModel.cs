@@ -122,59 +122,66 @@ namespace TALVITIA.ViewModels
         }
         /// <summary>
         /// Buying a phone number needs at least 5 credits on the server-side account, and the user
-        /// confirms before the purchase. The page is disabled during the request; an exception
-        /// there leaves it disabled.
+        /// confirms before the purchase. The page is disabled during the request; an error is
+        /// shown through the shared handler.
         /// </summary>
         protected async void Call(Guid id, Guid? psnid, ContentPage page,bool isCus = false)
         {
-            WriteLog("MA01", string.Format("进入打电话，企业：{0}", companyName));           
-            var uinfo = await new TALVITIAClient<Account>("Account").GetAsync(Constants.CurrentLoginInfo.UserID);
-            if (uinfo.TotalAccount < 5)
+            try
             {
-                if (await Shell.Current.DisplayAlert("", "账户余额不足5个云豆，无法使用此服务，是否立即充值？", "确认", "取消"))
+                WriteLog("MA01", string.Format("进入打电话，企业：{0}", companyName));           
+                var uinfo = await new TALVITIAClient<Account>("Account").GetAsync(Constants.CurrentLoginInfo.UserID);
+                if (uinfo.TotalAccount < 5)
                 {
-                    await Shell.Current.GoToAsync(
-                     "MyAccountPage?" +
-                     "FuncId=MA0502");
+                    if (await Shell.Current.DisplayAlert("", "账户余额不足5个云豆，无法使用此服务，是否立即充值？", "确认", "取消"))
+                    {
+                        await Shell.Current.GoToAsync(
+                         "MyAccountPage?" +
+                         "FuncId=MA0502");
+                    }
+                    return;
+
                 }
-                return;
+                if (!(await Shell.Current.DisplayAlert("获得电话将消耗5个云豆，确认获取吗？", "如号码无效请在客户详情中投诉，审核后退还", "立即获取", "取消")))
+                {
+                    return;
 
-            }
-            if (!(await Shell.Current.DisplayAlert("获得电话将消耗5个云豆，确认获取吗？", "如号码无效请在客户详情中投诉，审核后退还", "立即获取", "取消")))
-            {
-                return;
+                }
+                page.IsEnabled = false;
+                String cusid = "";
+                if (isCus)
+                {
+                    var client = new TALVITIAClient<Customer>("Customer");
+                    Dictionary<String, String> keyValues = new Dictionary<String, String>();
+                    keyValues.Add("id", id.ToString());
+                    // A missing psnid is sent as the literal text "null".
+                    keyValues.Add("psnid", psnid == null ? "null" : psnid.ToString());
+                    cusid = await client.DoPostString("GetMobileNum", keyValues);
+                }
+                else
+                {
+                    var client = new TALVITIAClient<Resource>("Resource");
+                    Dictionary<String, String> keyValues = new Dictionary<String, String>();
+                    keyValues.Add("id", id.ToString());
+                    keyValues.Add("psnid", psnid == null ? "null" : psnid.ToString());
+                    cusid = await client.DoPostString("GetMobileNum", keyValues);
+                }
+                page.IsEnabled = true;
+                // An empty result means no number was obtained, so nothing is shown and there is no
+                // navigation.
+                if (!String.IsNullOrEmpty(cusid))
+                {
+                    await Shell.Current.DisplayAlert("", "已获得电话，在【联系客户】->【客户管理】中查看！", "前往【客户管理】");
 
+                    await Shell.Current.GoToAsync(
+                      "CsmDetailPage?" +
+                      "FuncId=MA030302&" +
+                      $"CusId={cusid}");
+                }
             }
-            page.IsEnabled = false;
-            String cusid = "";
-            if (isCus)
+            catch (Exception ex)
             {
-                var client = new TALVITIAClient<Customer>("Customer");
-                Dictionary<String, String> keyValues = new Dictionary<String, String>();
-                keyValues.Add("id", id.ToString());
-                // A missing psnid is sent as the literal text "null".
-                keyValues.Add("psnid", psnid == null ? "null" : psnid.ToString());
-                cusid = await client.DoPostString("GetMobileNum", keyValues);
-            }
-            else
-            {
-                var client = new TALVITIAClient<Resource>("Resource");
-                Dictionary<String, String> keyValues = new Dictionary<String, String>();
-                keyValues.Add("id", id.ToString());
-                keyValues.Add("psnid", psnid == null ? "null" : psnid.ToString());
-                cusid = await client.DoPostString("GetMobileNum", keyValues);
-            }
-            page.IsEnabled = true;
-            // An empty result means no number was obtained, so nothing is shown and there is no
-            // navigation.
-            if (!String.IsNullOrEmpty(cusid))
-            {
-                await Shell.Current.DisplayAlert("", "已获得电话，在【联系客户】->【客户管理】中查看！", "前往【客户管理】");
-
-                await Shell.Current.GoToAsync(
-                  "CsmDetailPage?" +
-                  "FuncId=MA030302&" +
-                  $"CusId={cusid}");
+                ExceptionHelper.HandlingExceptions(ex);
             }
         }
         /// <summary>

@@ -216,7 +216,7 @@ namespace TALVITIA.ViewModels
             {
                 // The list is cleared first so a reload replaces the contacts rather than
                 // appending to them. If the request fails, the list stays empty or partly filled,
-                // because the exception is swallowed.
+                // and the error is shown through the shared handler.
                 CustomerPersons.Clear();
                 var clientCusPersons = new TALVITIAClient<CustomerPerson>("CustomerPerson");
                 // Only page 1 with a page size of 100 is requested, so at most 100 contacts are
@@ -248,8 +248,9 @@ namespace TALVITIA.ViewModels
                     ((_page.FindByName("lstCusPersons") as CollectionView)).ScrollTo(0, 0, ScrollToPosition.MakeVisible, true);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionHelper.HandlingExceptions(ex);
             }
         }
         /// <summary>

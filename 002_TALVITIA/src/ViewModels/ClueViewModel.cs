@@ -276,63 +276,70 @@ namespace TALVITIA.ViewModels
         /// </summary>
         public async void LoadStateButton()
         {
-            var countlst = await _client.GetStateCount();
-            var allBtn = _page.FindByName("btnState") as StackLayout;
-            allBtn.Children.Clear();
-
-            var allcount = 0;
-
-            var btnAll = new Button()
+            try
             {
-                Text = GetButtonText(-1, allcount),
-                BindingContext = -1,
-                CornerRadius = 0,
-                Padding = new Thickness(3),
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                BackgroundColor = Color.White,
-                TextColor = Color.Black,
-                FontSize = 13
-            };
-            allBtn.Children.Add(btnAll);
+                var countlst = await _client.GetStateCount();
+                var allBtn = _page.FindByName("btnState") as StackLayout;
+                allBtn.Children.Clear();
 
-            var selectBtn = btnAll;
-            int index = 0;
-            // The position in the count list is the status code, so index advances even when a
-            // zero-count status gets no button.
-            foreach (var value in countlst)
-            {
-                if (value > 0)
+                var allcount = 0;
+
+                var btnAll = new Button()
                 {
-                    var button = new Button()
-                    {
-                        Text = GetButtonText(index, value),
-                        BindingContext = index,
-                        CornerRadius = 0,
-                        Padding = new Thickness(3),
-                        HorizontalOptions = LayoutOptions.FillAndExpand,
-                        BackgroundColor = Color.FromHex("#eeeeee"),
-                        TextColor = Color.FromHex("#595857"),
-                        FontSize = 13
-                    };
-                    allcount += value;
-                    button.Clicked += Button_Clicked;
-                    // Keeps the current filter selected after a rebuild; if that status now has no
-                    // leads the "all" button is selected instead, while cusState still holds the
-                    // old status until SetButtonState overwrites it with -1.
-                    if (cusState == index)
-                    {
-                        selectBtn = button;
-                    }
-                    allBtn.Children.Add(button);
-                }
-                index++;
-            }
+                    Text = GetButtonText(-1, allcount),
+                    BindingContext = -1,
+                    CornerRadius = 0,
+                    Padding = new Thickness(3),
+                    HorizontalOptions = LayoutOptions.FillAndExpand,
+                    BackgroundColor = Color.White,
+                    TextColor = Color.Black,
+                    FontSize = 13
+                };
+                allBtn.Children.Add(btnAll);
 
-            // The "all" total is the sum of the nonzero counts, known only after the loop, e.g.
-            // counts 3, 0, 5 give 全部(8).
-            btnAll.Text = GetButtonText(-1, allcount);
-            btnAll.Clicked += Button_Clicked;
-            SetButtonState(selectBtn);
+                var selectBtn = btnAll;
+                int index = 0;
+                // The position in the count list is the status code, so index advances even when a
+                // zero-count status gets no button.
+                foreach (var value in countlst)
+                {
+                    if (value > 0)
+                    {
+                        var button = new Button()
+                        {
+                            Text = GetButtonText(index, value),
+                            BindingContext = index,
+                            CornerRadius = 0,
+                            Padding = new Thickness(3),
+                            HorizontalOptions = LayoutOptions.FillAndExpand,
+                            BackgroundColor = Color.FromHex("#eeeeee"),
+                            TextColor = Color.FromHex("#595857"),
+                            FontSize = 13
+                        };
+                        allcount += value;
+                        button.Clicked += Button_Clicked;
+                        // Keeps the current filter selected after a rebuild; if that status now has no
+                        // leads the "all" button is selected instead, while cusState still holds the
+                        // old status until SetButtonState overwrites it with -1.
+                        if (cusState == index)
+                        {
+                            selectBtn = button;
+                        }
+                        allBtn.Children.Add(button);
+                    }
+                    index++;
+                }
+
+                // The "all" total is the sum of the nonzero counts, known only after the loop, e.g.
+                // counts 3, 0, 5 give 全部(8).
+                btnAll.Text = GetButtonText(-1, allcount);
+                btnAll.Clicked += Button_Clicked;
+                SetButtonState(selectBtn);
+            }
+            catch (Exception ex)
+            {
+                ExceptionHelper.HandlingExceptions(ex);
+            }
         }
 
         /// <summary>
@@ -453,12 +460,15 @@ namespace TALVITIA.ViewModels
                 {
                     (_page.FindByName("btnSelectAll") as Button).Text = "全选";
                 }
-                (_page.FindByName("refClue") as RefreshView).IsEnabled = true;
-                (_page.FindByName("lstClue") as CollectionView).IsEnabled = true;
             }
             catch (Exception ex)
             {
                 ExceptionHelper.HandlingExceptions(ex);
+            }
+            finally
+            {
+                (_page.FindByName("refClue") as RefreshView).IsEnabled = true;
+                (_page.FindByName("lstClue") as CollectionView).IsEnabled = true;
             }
         }
 

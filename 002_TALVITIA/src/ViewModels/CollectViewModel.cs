@@ -109,14 +109,18 @@ namespace TALVITIA.ViewModels
                 // both success and failure.
                 btn.IsEnabled = false;
                 var client = new TALVITIAClient<Resource>("Resource");
-                await client.CollectAndLabeling(res.ResId, selectedtags);
                 // Record, follow button and popup are only updated after CollectAndLabeling
-                // completes; a thrown error leaves them unchanged and shows the message.
+                // succeeds; a failure leaves them unchanged.
+                if (await client.CollectAndLabeling(res.ResId, selectedtags) == null)
+                {
+                    btn.IsEnabled = true;
+                    return false;
+                }
                 res.IsCollect = true;
                 CollectButton.Text = "已关注";
                 CollectButton.TextColor = Color.Gray;
                 CollectButton.BorderColor = Color.Gray;
-                btn.BackgroundColor = Color.White;
+                CollectButton.BackgroundColor = Color.White;
                 await PopupNavigation.Instance.PopAsync(true);
                 btn.IsEnabled = true;
                 return true;

@@ -112,8 +112,7 @@ namespace TALVITIA.ViewModels
         private async void OnSave()
         {
             // Guid.Parse sits outside the try block, so an invalid or missing CusId throws out of
-            // this async void method instead of being reported through Message. WeChat is
-            // collected by the form but not copied into the person.
+            // this async void method instead of being reported through Message.
             CustomerPerson cus = new CustomerPerson()
             {
                 CusId = Guid.Parse(this.CusId),
@@ -124,6 +123,7 @@ namespace TALVITIA.ViewModels
                 Mobile = this.mobile,
                 MobileDisplay = this.mobile,
                 MailBox = this.mailBox,
+                WeChat = this.weChat,
                 CusName = this.cusName,
                 IsAuthorize = true,
                 IsManualEntry = true,
@@ -139,7 +139,11 @@ namespace TALVITIA.ViewModels
             try
             {
                 var client = new TALVITIA.Services.TALVITIAClient<CustomerPerson>("CustomerPerson");
-                await client.CreateAsync(cus);
+                if (!await client.CreateAsync(cus))
+                {
+                    Message = "保存失败！";
+                    return;
+                }
                 this.Message = "保存成功！";
                 await Shell.Current.GoToAsync("..");
             }

@@ -98,10 +98,15 @@ namespace TALVITIA.ViewModels
                 }
                 TALVITIAClient<Feedback> _client = new TALVITIAClient<Feedback>("Feedback");
                 // If the record save fails after an upload, the uploaded image stays without a
-                // record.
-                await _client.CreateAsync(item);
+                // record, and the page stays with the text for another try.
+                bool saved = await _client.CreateAsync(item);
 
                 _page.IsEnabled = true;
+                if (!saved)
+                {
+                    await Shell.Current.DisplayAlert("", "保存失败！", "知道了");
+                    return;
+                }
                 await Shell.Current.GoToAsync("..");
             }
             catch (Exception ex)

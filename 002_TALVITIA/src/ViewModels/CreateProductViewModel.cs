@@ -49,25 +49,32 @@ namespace TALVITIA.ViewModels
 
         private async void BindProduct()
         {
-            // Guid.Parse throws on a malformed ID, and nothing here catches that exception.
-            _product = await new TALVITIAClient<Product>("Product").GetAsync(Guid.Parse(ProductID));
-            ProductName = _product.ProductName;
-            if (_product.MainImageFileName != null)
+            try
             {
-                try
+                // A malformed ID (Guid.Parse) or a failed load goes to the shared handler.
+                _product = await new TALVITIAClient<Product>("Product").GetAsync(Guid.Parse(ProductID));
+                ProductName = _product.ProductName;
+                if (_product.MainImageFileName != null)
                 {
-                    var client = new TALVITIAClient<object>("MinIO");
-                    var filestream = await client.DownloadFile(_product.MainImageFileName);
-                    (_page.FindByName("imgProduct") as Image).Source = filestream.BytesToImage();
-                    // Once an existing image is shown the upload button is hidden; a failed
-                    // download brings it back.
-                    UpButtonIsVisible = false;
+                    try
+                    {
+                        var client = new TALVITIAClient<object>("MinIO");
+                        var filestream = await client.DownloadFile(_product.MainImageFileName);
+                        (_page.FindByName("imgProduct") as Image).Source = filestream.BytesToImage();
+                        // Once an existing image is shown the upload button is hidden; a failed
+                        // download brings it back.
+                        UpButtonIsVisible = false;
+                    }
+                    catch { UpButtonIsVisible = true; }
                 }
-                catch { UpButtonIsVisible = true; }
+                else
+                {
+                    UpButtonIsVisible = true;
+                }
             }
-            else
+            catch (Exception ex)
             {
-                UpButtonIsVisible = true;
+                ExceptionHelper.HandlingExceptions(ex);
             }
         }
 

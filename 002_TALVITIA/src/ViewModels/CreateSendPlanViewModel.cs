@@ -220,10 +220,9 @@ namespace TALVITIA.ViewModels
                     // is only advice.
                     var miniprogramaycount = await client.GetCount(obj.PlanId.ToString());
                     var accountInfo =  await accountclient.GetAsync(Constants.CurrentLoginInfo.UserID);
-                    // If GetCount or the account lookup throws, the catch block runs and the
-                    // button stays disabled.
+                    // A failed account lookup gives no account, and the top-up advice is skipped.
                     btnSave.IsEnabled = true;
-                    if (miniprogramaycount > accountInfo.TotalAccount)
+                    if (miniprogramaycount > accountInfo?.TotalAccount)
                     {
                         if (await Shell.Current.DisplayAlert("", "账户余额不足，是否立即充值？", "确认", "取消"))
                         {

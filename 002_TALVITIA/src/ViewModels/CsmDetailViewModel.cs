@@ -103,12 +103,13 @@ namespace TALVITIA.ViewModels
         {
             // Opens the report popup for this contact.
             await PopupNavigation.Instance.PushAsync(new ComplaintPersonPage(psn), true);
-            // Subscribes after the push, and a new subscription is added on every click, so after
-            // n reports each later popup close reloads the contacts n times.
+            // Subscribes after the push; the handler removes itself when this popup closes, so
+            // each close reloads the contacts once.
             PopupNavigation.Instance.Popped += Instance_PoppedAsync;
         }
         async void Instance_PoppedAsync(object sender, PopupNavigationEventArgs e)
         {
+            PopupNavigation.Instance.Popped -= Instance_PoppedAsync;
             await LoadCusPersons();
         }
         public Command<CustomerPerson> btnCreateContactRecord { get; }

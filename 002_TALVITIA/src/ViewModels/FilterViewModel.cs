@@ -110,12 +110,16 @@ namespace TALVITIA.ViewModels
                     btn.IsEnabled = true;
                     return false;
                 }
-                // Cities are sent before tags. If the tag request throws, the city records have
-                // already been created and only the error message is shown.
+                // Cities are sent before tags. If the tag request fails, the city records have
+                // already been created and the popup stays open.
                 var cityclient = new TALVITIAClient<UserCity>($"UserCity");
-                await cityclient.CreateAsync(cities);
                 var tagclient = new TALVITIAClient<UserTag>($"UserTag");
-                await tagclient.CreateAsync(tags);
+                if (!await cityclient.CreateAsync(cities) || !await tagclient.CreateAsync(tags))
+                {
+                    Message = "保存出错！";
+                    btn.IsEnabled = true;
+                    return false;
+                }
                 // Refreshes the results screen before the popup closes, so it reflects the new
                 // selections.
                 _page._resvm.OnAppearing();
@@ -134,15 +138,21 @@ namespace TALVITIA.ViewModels
         #endregion
 
         /// <summary>
-        /// Loads the user's saved tags and then builds the company-type grid. Exceptions here are
-        /// not caught, since the method is async void.
+        /// Loads the user's saved tags and then builds the company-type grid; a failed load goes to
+        /// the shared handler.
         /// </summary>
         private async void LoadData()
         {
-            var client = new TALVITIAClient<UserTag>($"UserTag");
-            var usertags = await client.GetListAsync();
-            LoadComTypes(usertags);
-
+            try
+            {
+                var client = new TALVITIAClient<UserTag>($"UserTag");
+                var usertags = await client.GetListAsync();
+                LoadComTypes(usertags);
+            }
+            catch (Exception ex)
+            {
+                Core.ExceptionHelper.HandlingExceptions(ex);
+            }
         }
 
         #region 省市处理

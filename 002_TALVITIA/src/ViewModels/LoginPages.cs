@@ -277,11 +277,13 @@ namespace TALVITIA.ViewModels
                 // page is the one that receives the SMS.
                 Constants.CurrentLoginInfo.Command = "SendVerifCode";
                 await _client.DoLoginAsync();
-                // When the send fails the method returns before the timer starts, so the button
-                // stays disabled and shows "60秒后重新发送".
+                // When the send fails no countdown starts, and the button is enabled again at once.
                 if (Constants.CurrentLoginInfo.CommandResult == -1)
                 {
                     Message = Constants.CurrentLoginInfo.CommandResultMessage;
+                    ReSendButtonText = $"重新发送验证码";
+                    (regPage.FindByName("btnReSendVerifCode") as Button).IsEnabled = true;
+                    (regPage.FindByName("btnReSendVerifCode") as Button).TextColor = Color.Blue;
                     return;
                 }
 

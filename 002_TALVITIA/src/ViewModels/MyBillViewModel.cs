@@ -73,10 +73,11 @@ namespace TALVITIA.ViewModels
 
         public async void ExecuteLoadItemsCommand()
         {
+            // Checked outside the try, so a call that returns here leaves the running load's flag.
+            if (isLoadData) return;
             try
             {
                 ShowNoData = false;
-                if (isLoadData) return;
                 isLoadData = true;
                 if (selectBillMonth == null) return;
                 // The month's total is fetched before the list is cleared, and the month Text is

@@ -196,8 +196,7 @@ namespace TALVITIA.ViewModels
         }
 
         /// <summary>
-        /// The district is optional. The mobile number must have exactly 11 characters, and a null
-        /// mobile throws here.
+        /// The district is optional. The mobile number must have exactly 11 characters.
         /// </summary>
         private bool ValidateSave()
         {
@@ -206,7 +205,7 @@ namespace TALVITIA.ViewModels
                 && !String.IsNullOrWhiteSpace(CompanyName)
                 && province != null
                 && city != null
-                && mobile.Length == 11;
+                && mobile?.Length == 11;
         }
 
         private void OnEdit()
@@ -274,9 +273,13 @@ namespace TALVITIA.ViewModels
 
                 TALVITIAClient<User> clientUser = new TALVITIAClient<User>("User");
                 TALVITIAClient<Company> clientCompany = new TALVITIAClient<Company>("Company");
-                await clientUser.ChangeAsync(user.UserId.ToString(), user);
                 // The company update is also keyed by the user id, not by the company id.
-                await clientCompany.ChangeAsync(user.UserId.ToString(), company);
+                if (!await clientUser.ChangeAsync(user.UserId.ToString(), user)
+                    || !await clientCompany.ChangeAsync(user.UserId.ToString(), company))
+                {
+                    await Shell.Current.DisplayAlert("", "保存失败！", "知道了");
+                    return;
+                }
                 await Shell.Current.DisplayAlert("", "保存成功！", "知道了");
                 OnCancel();
                 // The cached login info is updated only after both saves succeed, so a failed save

@@ -267,6 +267,9 @@ namespace TALVITIA.ViewModels
                 if (Constants.CurrentLoginInfo.CommandResult == -1)
                 {
                     Message = Constants.CurrentLoginInfo.CommandResultMessage;
+                    ReSendButtonText = $"重新发送验证码";
+                    (regPage.FindByName("btnReSendVerifCode") as Button).IsEnabled = true;
+                    (regPage.FindByName("btnReSendVerifCode") as Button).TextColor = Color.Blue;
                     return;
                 }
 

@@ -413,14 +413,15 @@ namespace TALVITIA.ViewModels
                         {
                             item.IsShowCall = false;
                         }
-                        // Errors during the load are swallowed. Whatever was added before the
-                        // failure stays visible.
+                        // Errors during the load are shown through the shared handler. Whatever
+                        // was added before the failure stays visible.
                         ResourcePersons.Add(item);
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                ExceptionHelper.HandlingExceptions(ex);
             }
         }
         #endregion

@@ -191,6 +191,7 @@ namespace TALVITIA.ViewModels
                 (_page.FindByName("ItemsListView") as CollectionView).IsEnabled = true;
                 if (result == null)
                 {
+                    IsWaiting = false;
                     return;
                 }
                 else

@@ -61,11 +61,12 @@ namespace TALVITIA.Views
             if (_customer != null)
             {
                 // A followed lead is deleted before the complaint is posted; if the delete fails
-                // the method returns with the button still disabled and no complaint is sent.
+                // the button is enabled again and no complaint is sent.
                 resid = _customer.customer.ResId.ToString();
                 TALVITIAClient<bool> client1 = new TALVITIAClient<bool>("Customer");
                 if(!await client1.DeleteAsync(_customer.CusId.ToString()))
                 {
+                    btn.IsEnabled = true;
                     return;
                 }
                 _customer.CusName += "【已删除】";

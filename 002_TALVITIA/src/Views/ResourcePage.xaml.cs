@@ -289,6 +289,9 @@ namespace TALVITIA.Views
         {
             var btn = sender as Button;
             var data = btn.BindingContext as Resource;
+            // A recycled cell's context can be cleared to null before the next lead arrives.
+            if (data == null)
+                return;
             if (data.IsCollect)
             {
                 btn.Text = "已关注";
@@ -796,7 +799,11 @@ namespace TALVITIA.Views
         {
             var root = new Frame { HasShadow = false, Padding = new Thickness(10) };
             var tapItem = new TapGestureRecognizer();
-            // Binding "." passes the whole row item as the tap's command parameter.
+            // The tap runs the view model's ItemTapped, as the card's tap does; binding "." passes
+            // the whole row item as the tap's command parameter.
+            tapItem.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("ItemTapped", source: new RelativeBindingSource(
+                mode: RelativeBindingSourceMode.FindAncestorBindingContext,
+                ancestorType: typeof(ResourceViewModel))));
             tapItem.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
             root.GestureRecognizers.Add(tapItem);
 
