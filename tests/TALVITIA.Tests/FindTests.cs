@@ -77,13 +77,15 @@ namespace TALVITIA.Tests
             phone.Break(null);
             Assert.Contains("list, 20 items", phone.Run("refresh " + phone.Find("refresh")));
 
-            // The balance can't be read: the call shows the error on the detail.
-            OpenDetail(phone, "华创");
+            // The balance can't be read: a card's call and SMS show the error.
             phone.Break("GET /api/Account");
-            Assert.DoesNotContain("app error", phone.Tap("button 打电话"));
-            Assert.Contains("== 企业详情 ==", phone.CloseErrors());
+            string screen = phone.Tap("button 打电话");
+            Assert.Contains("-- alert: 海帆通:", screen);
+            Assert.DoesNotContain("app error", screen);
+            phone.CloseErrors();
+            Assert.Contains("-- alert: 海帆通:", phone.Tap("button 发短信"));
+            phone.CloseErrors();
             phone.Break(null);
-            phone.Run("back");
 
             // The saved types don't load, then the preferences don't save: the popup stays.
             phone.Break("GET /api/UserTag");
@@ -94,7 +96,7 @@ namespace TALVITIA.Tests
             phone.Tap("button 筛选");
             phone.Break("POST /api/UserCity");
             phone.Tap("button 确认");
-            string screen = phone.CloseErrors();
+            screen = phone.CloseErrors();
             Assert.Contains("-- popup --", screen);
             Assert.Contains("label 保存出错！", screen);
         }
