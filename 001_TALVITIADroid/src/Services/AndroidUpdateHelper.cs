@@ -18,12 +18,11 @@ namespace TALVITIA.Droid.Services
 {
     public class AndroidUpdateHelper : IAndroidUpdateHelper
     {
-        public string GetDownladDirectory()
+        public string GetDownloadDirectory()
         {
             var ext = Android.OS.Environment.ExternalStorageDirectory;
             var dir = Android.OS.Environment.DirectoryDownloads;
-            var path = ext.AbsolutePath + $@"/{dir}";
-            return path;
+            return ext.AbsolutePath + $@"/{dir}";
         }
 
         public void Install()
@@ -31,16 +30,15 @@ namespace TALVITIA.Droid.Services
             var activity = MainActivity.Instance;
 
             if (activity == null) { return; }
-            var intent = new Android.Content.Intent(Android.Content.Intent.ActionView);
-            
-            var path = GetDownladDirectory();
+
+            var path = GetDownloadDirectory();
             var apkPath = $@"{path}/talvitia.apk";
             var file = new Java.IO.File(apkPath);
 
             var data = new Intent(Intent.ActionView);
             data.SetFlags(ActivityFlags.NewTask);
 
-            if ((int)Build.VERSION.SdkInt >= 24)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.N)
             {
                 data.SetFlags(ActivityFlags.GrantReadUriPermission);
                 var apkUri = FileProvider.GetUriForFile(activity, "com.belrovan.talvitia.fileprovider", file);
@@ -49,7 +47,7 @@ namespace TALVITIA.Droid.Services
             }
             else
             {
-                data.SetDataAndType(Android.Net.Uri.FromFile(new Java.IO.File(apkPath)), "application/vnd.android.package-archive");
+                data.SetDataAndType(Android.Net.Uri.FromFile(file), "application/vnd.android.package-archive");
             }
 
             activity.StartActivity(data);

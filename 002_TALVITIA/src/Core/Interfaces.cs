@@ -17,7 +17,7 @@ namespace TALVITIA.Core
     /// </summary>
     public interface IAndroidUpdateHelper
     {
-        string GetDownladDirectory();
+        string GetDownloadDirectory();
         void Install();
     }
 

@@ -156,7 +156,7 @@ namespace TALVITIA.ViewModels
             WebClient client = new WebClient();
             client.DownloadProgressChanged += client_DownloadProgressChanged;
             client.DownloadFileCompleted += client_DownloadFileCompleted;
-            string download = DependencyService.Get<IAndroidUpdateHelper>().GetDownladDirectory();
+            string download = DependencyService.Get<IAndroidUpdateHelper>().GetDownloadDirectory();
             var local = String.Format("{0}/talvitia.apk", download);
             client.DownloadFileAsync(new Uri("https://m.example/download/app.apk"), local);
 
