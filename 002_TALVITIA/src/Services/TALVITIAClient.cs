@@ -53,7 +53,7 @@ namespace TALVITIA.Services
             {
                 // Requires Constants.CurrentLoginInfo to be non-null; a null here throws and is
                 // passed to the shared exception handler instead of logging in.
-                Constants.CurrentLoginInfo.AppVersion = "V3.0.0";
+                Constants.CurrentLoginInfo.AppVersion = Constants.AppVersion;
                 Constants.CurrentLoginInfo.MobileOS = DeviceInfo.Manufacturer;
                 string json = JsonSerializer.Serialize(Constants.CurrentLoginInfo, GetJsonSerializerOptions());
 
@@ -70,7 +70,7 @@ namespace TALVITIA.Services
                     // afterwards in case the reply omits it; the raw reply text is what gets
                     // persisted under "token".
                     Constants.CurrentLoginInfo = JsonSerializer.Deserialize<LoginInfo>(result, GetJsonSerializerOptions());
-                    Constants.CurrentLoginInfo.AppVersion = "V3.0.0";
+                    Constants.CurrentLoginInfo.AppVersion = Constants.AppVersion;
                     StoreHelper.Set("token", result);
                 }
                 else

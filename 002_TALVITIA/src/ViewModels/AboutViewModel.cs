@@ -88,8 +88,8 @@ namespace TALVITIA.ViewModels
                     this.AppTitle = appInfo.AppTitle;
                     this.Mission = appInfo.Mission;
                     this.Slogan = appInfo.Slogan;
-                    // The version shown is fixed here and is not read from the app info.
-                    this.AppVersion = "V3.0.0";
+                    // The version shown is the app's own, not the one in the app info.
+                    this.AppVersion = Constants.AppVersion;
                     this.AboutDesc1 = appInfo.AboutDesc1;
                     this.AboutDesc2 = appInfo.AboutDesc2;
                     this.Website = appInfo.Website;

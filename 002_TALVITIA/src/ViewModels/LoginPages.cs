@@ -62,7 +62,7 @@ namespace TALVITIA.ViewModels
                 Password = "",
                 IsLogin = true,
                 MobileOS = DeviceInfo.Manufacturer,
-                AppVersion = "V3.0.0"
+                AppVersion = Constants.AppVersion
             };
         }
         #region 以下属性
@@ -229,7 +229,7 @@ namespace TALVITIA.ViewModels
                 Password = "",
                 IsLogin = true,
                 MobileOS = DeviceInfo.Manufacturer,
-                AppVersion = "V3.0.0"
+                AppVersion = Constants.AppVersion
             };
         }
         #region 以下属性
@@ -416,7 +416,7 @@ namespace TALVITIA.ViewModels
                 Password = password,
                 IsLogin = true,
                 MobileOS = DeviceInfo.Manufacturer,
-                AppVersion = "V3.0.0"
+                AppVersion = Constants.AppVersion
             };
         }
         #region 以下属性
@@ -553,7 +553,7 @@ namespace TALVITIA.ViewModels
                 Password = password,
                 IsLogin = true,
                 MobileOS = DeviceInfo.Manufacturer,
-                AppVersion = "V3.0.0"
+                AppVersion = Constants.AppVersion
             };
         }
         #region 以下属性

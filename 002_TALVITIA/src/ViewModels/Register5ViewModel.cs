@@ -237,7 +237,7 @@ namespace TALVITIA.ViewModels
                     LikeComTypes = likeTypes.ToString(),
                     Command = "",
                     CommandResult = -1,
-                    CommandResultMessage = DeviceInfo.Manufacturer + "#V3.0.0"
+                    CommandResultMessage = DeviceInfo.Manufacturer + "#" + Constants.AppVersion
                 };
                 // Nothing here sets Message when registration returns false, so any explanation
                 // has to come from the client itself.
@@ -289,7 +289,7 @@ namespace TALVITIA.ViewModels
                 Password = password,
                 IsLogin = true,
                 MobileOS = DeviceInfo.Manufacturer,
-                AppVersion = "V3.0.0",
+                AppVersion = Constants.AppVersion,
             };
         }
     }

@@ -61,7 +61,7 @@ namespace TALVITIA.ViewModels
                 Password = "",
                 MobileOS = DeviceInfo.Manufacturer,
                 IsLogin = false,
-                AppVersion = "V3.0.0"
+                AppVersion = Constants.AppVersion
             };
         }
         #endregion
@@ -197,7 +197,7 @@ namespace TALVITIA.ViewModels
                 Password = "",
                 MobileOS = Device.RuntimePlatform,
                 IsLogin = false,
-                AppVersion = "V3.0.0"
+                AppVersion = Constants.AppVersion
             };
         }
 
