@@ -138,7 +138,7 @@ namespace TALVITIA.ViewModels
             this.Districts = new ObservableCollection<District>();
             this.CusTypes = new ObservableCollection<Tag>();
 
-            LoadProvices();
+            LoadProvinces();
             LoadCusType();
         }
 
@@ -154,7 +154,7 @@ namespace TALVITIA.ViewModels
                 this.CusTypes.Add(item);
             }
         }
-        private void LoadProvices()
+        private void LoadProvinces()
         {
             try
             {

@@ -42,7 +42,7 @@ namespace TALVITIA.ViewModels
             this.TagTapped = new Command<Frame>(OnTagSelected);
             // Both loaders are async void and are not awaited. The constructor returns before the
             // data arrives, and their completion order is not fixed.
-            LoadProvices();
+            LoadProvinces();
             LoadData();
         }
         /// <summary>
@@ -174,7 +174,7 @@ namespace TALVITIA.ViewModels
         /// <summary>
         /// 加载省份
         /// </summary>
-        public async void LoadProvices()
+        public async void LoadProvinces()
         {
             try
             {
@@ -207,7 +207,7 @@ namespace TALVITIA.ViewModels
         {
             try
             {
-                // Needs province set and userCitys loaded by LoadProvices. If userCitys is still
+                // Needs province set and userCitys loaded by LoadProvinces. If userCitys is still
                 // null, the lookup throws and the catch leaves the list empty.
                 if (province == null)
                 {

@@ -20,8 +20,8 @@ namespace TALVITIA.ViewModels
         bool verifCodeIsVisible;
         public bool VerifCodeIsVisible { get => verifCodeIsVisible; set => SetProperty(ref verifCodeIsVisible, value); }
 
-        bool fristPageIsVisible;
-        public bool FristPageIsVisible { get => fristPageIsVisible; set => SetProperty(ref fristPageIsVisible, value); }
+        bool firstPageIsVisible;
+        public bool FirstPageIsVisible { get => firstPageIsVisible; set => SetProperty(ref firstPageIsVisible, value); }
 
         LogoffPage _page;
 
@@ -30,7 +30,7 @@ namespace TALVITIA.ViewModels
             _page = page;
             VerifCodeLoginCommand = new Command(OnVerifCodeLoginClicked);
             IsEnabled = true;
-            FristPageIsVisible = true;
+            FirstPageIsVisible = true;
             VerifCodeIsVisible = false;
 
             _client = new TALVITIAClient<object>("Login");
@@ -97,7 +97,7 @@ namespace TALVITIA.ViewModels
             {
 
                 VerifCodeIsVisible = true;
-                FristPageIsVisible = false;
+                FirstPageIsVisible = false;
                 (_page.FindByName("txtVerifCode") as Entry).Focus();
                 // Every login-service call is driven by setting Command on the shared login info
                 // before DoLoginAsync.
@@ -162,7 +162,7 @@ namespace TALVITIA.ViewModels
                 if (Constants.CurrentLoginInfo.CommandResult != -1)
                 {
                     VerifCodeIsVisible = false;
-                    FristPageIsVisible = true;
+                    FirstPageIsVisible = true;
                     // The form is locked before the second confirmation, so declining leaves the
                     // page instead of offering another try.
                     IsEnabled = false;

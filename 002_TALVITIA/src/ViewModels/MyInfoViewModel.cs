@@ -85,7 +85,7 @@ namespace TALVITIA.ViewModels
         /// Fills the provinces from the cached district list, where level 0 is a province. In
         /// read-only mode it selects the company's saved province by its name.
         /// </summary>
-        private void LoadProvices()
+        private void LoadProvinces()
         {
             try
             {
@@ -182,7 +182,7 @@ namespace TALVITIA.ViewModels
                     MailBox = user.MailBox;
                     WeChat = user.WeChat;
                     CompanyName = company.CompanyName;
-                    LoadProvices();
+                    LoadProvinces();
                     // Loading the provinces here starts the picker cascade from the stored company
                     // values before the address is set.
                     CompanyAddress = company.CompanyAddress;                    

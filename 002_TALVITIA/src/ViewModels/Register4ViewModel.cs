@@ -78,7 +78,7 @@ namespace TALVITIA.ViewModels
             this.ItemTapped = new Command<Frame>(OnItemSelected);
             // Runs before the page binds, so the province picker sees a filled collection; a
             // lookup failure leaves it empty instead of failing construction.
-            this.LoadProvices();
+            this.LoadProvinces();
         }
 
         public ObservableCollection<District> Provinces { get; set; }
@@ -87,7 +87,7 @@ namespace TALVITIA.ViewModels
             get => province;
             set => SetProperty(ref province, value);
         }
-        public void LoadProvices()
+        public void LoadProvinces()
         {
             try
             {

@@ -408,17 +408,17 @@ namespace TALVITIA.Views
                 Grid.SetRowSpan(imgCompany, 2);
                 gridLayout.Children.Add(imgCompany);
 
-                var lblCompnayName = new Label()
+                var lblCompanyName = new Label()
                 {
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.StartAndExpand,
                     TextColor = Color.Black,
                     FontSize = Device.GetNamedSize(NamedSize.Small, typeof(Label))  //小号字体
                 };
-                Grid.SetColumn(lblCompnayName, 1);
-                Grid.SetRow(lblCompnayName, 0);
-                lblCompnayName.SetBinding(Label.TextProperty, "CompanyName");
-                gridLayout.Children.Add(lblCompnayName);
+                Grid.SetColumn(lblCompanyName, 1);
+                Grid.SetRow(lblCompanyName, 0);
+                lblCompanyName.SetBinding(Label.TextProperty, "CompanyName");
+                gridLayout.Children.Add(lblCompanyName);
 
                 //视图-标签
                 var stackLayoutTags = new StackLayout()
@@ -432,7 +432,7 @@ namespace TALVITIA.Views
                 // Tags 1 to 6 are fixed slots. Each slot is hidden when its IsHasTagN flag is
                 // false, so a lead with fewer tags leaves no empty grey boxes, and any tag beyond
                 // the sixth is never shown.
-                var lable1 = new Label()
+                var lblTag1 = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["LabelTextColor"],
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -440,11 +440,11 @@ namespace TALVITIA.Views
                     HorizontalOptions = LayoutOptions.Start,
                     BackgroundColor = Color.FromHex("#EEEEEE")
                 };
-                lable1.SetBinding(Label.TextProperty, "Tag1");
-                lable1.SetBinding(Label.IsVisibleProperty, "IsHasTag1");
-                stackLayoutTags.Children.Add(lable1);
+                lblTag1.SetBinding(Label.TextProperty, "Tag1");
+                lblTag1.SetBinding(Label.IsVisibleProperty, "IsHasTag1");
+                stackLayoutTags.Children.Add(lblTag1);
 
-                var lable2 = new Label()
+                var lblTag2 = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["LabelTextColor"],
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -452,11 +452,11 @@ namespace TALVITIA.Views
                     HorizontalOptions = LayoutOptions.Start,
                     BackgroundColor = Color.FromHex("#EEEEEE")
                 };
-                lable2.SetBinding(Label.TextProperty, "Tag2");
-                lable2.SetBinding(Label.IsVisibleProperty, "IsHasTag2");
-                stackLayoutTags.Children.Add(lable2);
+                lblTag2.SetBinding(Label.TextProperty, "Tag2");
+                lblTag2.SetBinding(Label.IsVisibleProperty, "IsHasTag2");
+                stackLayoutTags.Children.Add(lblTag2);
 
-                var lable3 = new Label()
+                var lblTag3 = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["LabelTextColor"],
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -464,11 +464,11 @@ namespace TALVITIA.Views
                     HorizontalOptions = LayoutOptions.Start,
                     BackgroundColor = Color.FromHex("#EEEEEE")
                 };
-                lable3.SetBinding(Label.TextProperty, "Tag3");
-                lable3.SetBinding(Label.IsVisibleProperty, "IsHasTag3");
-                stackLayoutTags.Children.Add(lable3);
+                lblTag3.SetBinding(Label.TextProperty, "Tag3");
+                lblTag3.SetBinding(Label.IsVisibleProperty, "IsHasTag3");
+                stackLayoutTags.Children.Add(lblTag3);
 
-                var lable4 = new Label()
+                var lblTag4 = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["LabelTextColor"],
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -476,11 +476,11 @@ namespace TALVITIA.Views
                     HorizontalOptions = LayoutOptions.Start,
                     BackgroundColor = Color.FromHex("#EEEEEE")
                 };
-                lable4.SetBinding(Label.TextProperty, "Tag4");
-                lable4.SetBinding(Label.IsVisibleProperty, "IsHasTag4");
-                stackLayoutTags.Children.Add(lable4);
+                lblTag4.SetBinding(Label.TextProperty, "Tag4");
+                lblTag4.SetBinding(Label.IsVisibleProperty, "IsHasTag4");
+                stackLayoutTags.Children.Add(lblTag4);
 
-                var lable5 = new Label()
+                var lblTag5 = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["LabelTextColor"],
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -488,11 +488,11 @@ namespace TALVITIA.Views
                     HorizontalOptions = LayoutOptions.Start,
                     BackgroundColor = Color.FromHex("#EEEEEE")
                 };
-                lable5.SetBinding(Label.TextProperty, "Tag5");
-                lable5.SetBinding(Label.IsVisibleProperty, "IsHasTag5");
-                stackLayoutTags.Children.Add(lable5);
+                lblTag5.SetBinding(Label.TextProperty, "Tag5");
+                lblTag5.SetBinding(Label.IsVisibleProperty, "IsHasTag5");
+                stackLayoutTags.Children.Add(lblTag5);
 
-                var lable6 = new Label()
+                var lblTag6 = new Label()
                 {
                     TextColor = (Color)Application.Current.Resources["LabelTextColor"],
                     FontSize = Device.GetNamedSize(NamedSize.Micro, typeof(Label)),
@@ -500,9 +500,9 @@ namespace TALVITIA.Views
                     HorizontalOptions = LayoutOptions.Start,
                     BackgroundColor = Color.FromHex("#EEEEEE")
                 };
-                lable6.SetBinding(Label.TextProperty, "Tag6");
-                lable6.SetBinding(Label.IsVisibleProperty, "IsHasTag6");
-                stackLayoutTags.Children.Add(lable6);
+                lblTag6.SetBinding(Label.TextProperty, "Tag6");
+                lblTag6.SetBinding(Label.IsVisibleProperty, "IsHasTag6");
+                stackLayoutTags.Children.Add(lblTag6);
                 gridLayout.Children.Add(stackLayoutTags);
 
                 //负责人
@@ -594,7 +594,7 @@ namespace TALVITIA.Views
                 };
                 lblMobile.SetBinding(Label.TextProperty, "MobileDisplay");
                 //province
-                var lblProvice = new Label
+                var lblProvince = new Label
                 {
                     VerticalOptions = LayoutOptions.Center,
                     HorizontalOptions = LayoutOptions.EndAndExpand,
@@ -602,7 +602,7 @@ namespace TALVITIA.Views
                     TextColor = (Color)Application.Current.Resources["LabelTextColor"],
                     FontSize = 13,
                 };
-                lblProvice.SetBinding(Label.TextProperty, "Province");
+                lblProvince.SetBinding(Label.TextProperty, "Province");
                 //city
                 var lblCity = new Label
                 {
@@ -615,7 +615,7 @@ namespace TALVITIA.Views
                 lblCity.SetBinding(Label.TextProperty, "City");
                 stackLayoutContacts.Children.Add(lblContacts);
                 stackLayoutContacts.Children.Add(lblMobile);
-                stackLayoutContacts.Children.Add(lblProvice);
+                stackLayoutContacts.Children.Add(lblProvince);
                 stackLayoutContacts.Children.Add(lblCity);
 
                 gridLayout.Children.Add(stackLayoutContacts);
