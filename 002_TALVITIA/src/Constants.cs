@@ -131,33 +131,33 @@ namespace TALVITIA
 
                 // Keys are permission codes from the RoleFuncAuth list; a tab shows only if the
                 // user's role returns that code. Renaming a key hides its tab.
-                Dictionary<string, ShellContent> ShellItems = new Dictionary<string, ShellContent>();
+                Dictionary<string, ShellContent> tabs = new Dictionary<string, ShellContent>();
                 ShellContent home = Shell.Current.FindByName("homePage") as ShellContent;
                 ShellContent work = Shell.Current.FindByName("workPage") as ShellContent;
                 ShellContent csm = Shell.Current.FindByName("csmPage") as ShellContent;
                 ShellContent my = Shell.Current.FindByName("myPage") as ShellContent;
                 ShellContent mis = Shell.Current.FindByName("misPage") as ShellContent;
 
-                ShellItems.Add("MA01", home);
-                ShellItems.Add("MA03", work);
-                ShellItems.Add("MA0303", csm);
-                ShellItems.Add("MA05", my);
-                ShellItems.Add("MA06", mis);
-                foreach (string key in ShellItems.Keys)
+                tabs.Add("MA01", home);
+                tabs.Add("MA03", work);
+                tabs.Add("MA0303", csm);
+                tabs.Add("MA05", my);
+                tabs.Add("MA06", mis);
+                foreach (string key in tabs.Keys)
                 {
-                    ShellContent su = ShellItems[key];
+                    ShellContent tab = tabs[key];
                     // With a null or empty permission list every tab here is hidden.
                     if (Funcs.ContainsKey(key))
                     {
                         // Title and icon come from the server, so the role data overrides the
                         // names declared on the shell.
-                        su.Title = Funcs[key].FuncName;
-                        su.Icon = Funcs[key].FuncIcon;
-                        su.IsVisible = true;
+                        tab.Title = Funcs[key].FuncName;
+                        tab.Icon = Funcs[key].FuncIcon;
+                        tab.IsVisible = true;
                     }
                     else
                     {
-                        su.IsVisible = false;
+                        tab.IsVisible = false;
                     }
                 }
               

@@ -84,12 +84,12 @@ namespace TALVITIA.Services
         /// </summary>
         public async Task<bool> UpdateAsync(ContactRecord obj)
         {
-            return await Task.FromResult(true);
+            return true;
         }
 
         public async Task<bool> DeleteAsync(Guid id)
         {
-            return await Task.FromResult(true);
+            return true;
         }
 
         public async Task<IEnumerable<ContactRecord>> GetListAsync(bool forceRefresh = false)

@@ -31,17 +31,16 @@ namespace TALVITIA.Services
             GetInsecureHandler();
             client = new HttpClient();
 
-            // Both platform branches yield the same address; the object name becomes the last path
-            // segment, e.g. "Course" gives ".../api/Course", and every other route is appended to
-            // this.
-            restUrl = string.Format(DeviceInfo.Platform == DevicePlatform.Android ? Constants.ApiUrl : Constants.ApiUrl, objectName);
+            // The object name becomes the last path segment, e.g. "Course" gives ".../api/Course",
+            // and every other route is appended to this.
+            restUrl = string.Format(Constants.ApiUrl, objectName);
             if (Constants.CurrentLoginInfo != null && Constants.CurrentLoginInfo.IsLogin)
             {
                 // The session header is "Basic" over Base64 of "<token>#<function id>", e.g. token
                 // "abc" with function id 7 gives Base64 of "abc#7". It is only set when a login is
                 // current, so clients built before login send no Authorization header.
-                string customerBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(Constants.CurrentLoginInfo.Token + "#" + Constants.CurrentFuncID));
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", customerBase64);
+                string credentialBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(Constants.CurrentLoginInfo.Token + "#" + Constants.CurrentFuncID));
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", credentialBase64);
             }
             client.Timeout = TimeSpan.FromSeconds(60);
         }
@@ -59,8 +58,8 @@ namespace TALVITIA.Services
 
                 // Login sends the whole serialized LoginInfo, not a token, as the Basic
                 // credential, replacing any session header set by the constructor on this client.
-                string customerBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", customerBase64);
+                string credentialBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", credentialBase64);
                 HttpResponseMessage response = await client.GetAsync(uri);
 
                 if (response.IsSuccessStatusCode)
@@ -89,7 +88,7 @@ namespace TALVITIA.Services
             }
         }
 
-        public async Task<bool> DoRegisterAsync(RegisterInfo routeParameters)
+        public async Task<bool> DoRegisterAsync(RegisterInfo registerInfo)
         {
             Uri uri = new Uri(restUrl);
             try
@@ -98,10 +97,10 @@ namespace TALVITIA.Services
                 // CurrentLoginInfo must already hold the values the server expects before calling.
                 string json = JsonSerializer.Serialize(Constants.CurrentLoginInfo, GetJsonSerializerOptions());
 
-                string customerBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", customerBase64);
+                string credentialBase64 = Convert.ToBase64String(Encoding.UTF8.GetBytes(json));
+                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", credentialBase64);
 
-                var content = new StringContent(JsonSerializer.Serialize(routeParameters, GetJsonSerializerOptions()), System.Text.Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonSerializer.Serialize(registerInfo, GetJsonSerializerOptions()), System.Text.Encoding.UTF8, "application/json");
 
                 HttpResponseMessage response = await client.PostAsync(uri, content);
                 if (response.IsSuccessStatusCode)
@@ -201,8 +200,7 @@ namespace TALVITIA.Services
                 HttpResponseMessage response = await client.PostAsync(uri, content);
                 if (response.IsSuccessStatusCode)
                 {
-                    Guid guid= JsonSerializer.Deserialize<Guid>(await response.Content.ReadAsStringAsync(), GetJsonSerializerOptions());
-                    return guid;
+                    return JsonSerializer.Deserialize<Guid>(await response.Content.ReadAsStringAsync(), GetJsonSerializerOptions());
                 }
                 else
                 {
@@ -333,14 +331,10 @@ namespace TALVITIA.Services
             }
         }
 
-        public async Task<bool> ChangeAsync(string id, T routeParameters)
+        public async Task<bool> ChangeAsync(string id, T obj)
         {
-            // returnValue is never read in this method.
-            object returnValue = new object();
             Uri uri = new Uri($"{restUrl}/{id}");
-            // Uses the Serialize extension rather than this class's options, so property casing
-            // may differ from the camelCase used elsewhere.
-            var content = new StringContent(routeParameters.Serialize(), System.Text.Encoding.UTF8, "application/json");
+            var content = new StringContent(obj.Serialize(), System.Text.Encoding.UTF8, "application/json");
             try
             {
                 HttpResponseMessage response = await client.PutAsync(uri, content);
@@ -365,14 +359,14 @@ namespace TALVITIA.Services
             }
         }
 
-        public async Task<object> PutAsync(IEnumerable<T> routeParameters)
+        public async Task<object> PutAsync(IEnumerable<T> items)
         {
             // Stays a bare object when the request fails, so callers must check for a JsonNode
             // before reading it.
             object returnValue = new object();
 
             Uri uri = new Uri(restUrl);
-            var content = new StringContent(JsonSerializer.Serialize(routeParameters, GetJsonSerializerOptions()), System.Text.Encoding.UTF8, "application/json");
+            var content = new StringContent(JsonSerializer.Serialize(items, GetJsonSerializerOptions()), System.Text.Encoding.UTF8, "application/json");
 
             try
             {
@@ -593,8 +587,7 @@ namespace TALVITIA.Services
                 {
                     rets = JsonSerializer.Deserialize<IEnumerable<T>>(await response.Content.ReadAsStringAsync(), GetJsonSerializerOptions());
 
-                    // Task.FromResult adds nothing here; the deserialized list is returned as is.
-                    return await Task.FromResult(rets);
+                    return rets;
                 }
                 else
                 {
@@ -622,7 +615,7 @@ namespace TALVITIA.Services
                 HttpResponseMessage response = await client.GetAsync(uri);
                 if (response.IsSuccessStatusCode)
                 {
-                    return await Task.FromResult(JsonSerializer.Deserialize<T>(await response.Content.ReadAsStringAsync(), GetJsonSerializerOptions()));
+                    return JsonSerializer.Deserialize<T>(await response.Content.ReadAsStringAsync(), GetJsonSerializerOptions());
                 }
                 else
                 {
@@ -652,7 +645,7 @@ namespace TALVITIA.Services
                 HttpResponseMessage response = await client.GetAsync(uri);
                 if (response.IsSuccessStatusCode)
                 {
-                    return await Task.FromResult(JsonSerializer.Deserialize<T>(await response.Content.ReadAsStringAsync(), GetJsonSerializerOptions()));
+                    return JsonSerializer.Deserialize<T>(await response.Content.ReadAsStringAsync(), GetJsonSerializerOptions());
                 }
                 else
                 {
@@ -951,7 +944,6 @@ namespace TALVITIA.Services
 
         public async Task<bool> DoPost(string funcName, IDictionary<string, string> routeParameters)
         {
-            object returnValue = new object();
             // Unlike GetItemAsync, an empty dictionary still gives a trailing "?", e.g.
             // ".../Func?".
             string customQuery = string.Join(
@@ -989,7 +981,6 @@ namespace TALVITIA.Services
 
         public async Task<string> DoPostString(string funcName, IDictionary<string, string> routeParameters)
         {
-            object returnValue = new object();
             string customQuery = string.Join(
                                                 "&",
                                                 routeParameters.Select(
