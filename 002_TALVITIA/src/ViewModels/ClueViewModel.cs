@@ -247,7 +247,7 @@ namespace TALVITIA.ViewModels
         public void SetButtonState(Button btn)
         {
             var state = TALVITIA.Core.ConvertHelper.ToInt(btn.BindingContext);
-            var slt = _page.FindByName("btnState") as StackLayout;
+            var slt = _page.FindByName("slState") as StackLayout;
             foreach (Button button in slt.Children)
             {
                 if (TALVITIA.Core.ConvertHelper.ToInt(button.BindingContext) != state)
@@ -279,8 +279,8 @@ namespace TALVITIA.ViewModels
             try
             {
                 var countlst = await _client.GetStateCount();
-                var allBtn = _page.FindByName("btnState") as StackLayout;
-                allBtn.Children.Clear();
+                var slState = _page.FindByName("slState") as StackLayout;
+                slState.Children.Clear();
 
                 var allcount = 0;
 
@@ -295,7 +295,7 @@ namespace TALVITIA.ViewModels
                     TextColor = Color.Black,
                     FontSize = 13
                 };
-                allBtn.Children.Add(btnAll);
+                slState.Children.Add(btnAll);
 
                 var selectBtn = btnAll;
                 int index = 0;
@@ -325,7 +325,7 @@ namespace TALVITIA.ViewModels
                         {
                             selectBtn = button;
                         }
-                        allBtn.Children.Add(button);
+                        slState.Children.Add(button);
                     }
                     index++;
                 }

@@ -121,9 +121,9 @@ namespace TALVITIA.ViewModels
                 {
                     TALVITIAClient<object> _client = new TALVITIAClient<object>("MinIO");
                     byte[] result = await _client.DownloadFile(_feedback.ImageFile);
-                    // If the page has no element named imgProduct, the as-cast returns null and
+                    // If the page has no element named imgFeedback, the as-cast returns null and
                     // the next line throws into the empty catch.
-                    Image img = _page.FindByName("imgProduct") as Image;
+                    Image img = _page.FindByName("imgFeedback") as Image;
                     img.Source = ImageHelper.BytesToImage(result);
                 }
                 catch

@@ -60,7 +60,7 @@ namespace TALVITIA.ViewModels
                 {
                     TALVITIAClient<object> _clientMinIO = new TALVITIAClient<object>("MinIO");
                     var bytes = await _clientMinIO.DownloadFile(_feedback.ImageFile);
-                    (_page.FindByName("imgProduct") as Image).Source = bytes.BytesToImage();
+                    (_page.FindByName("imgFeedback") as Image).Source = bytes.BytesToImage();
                 }
                 catch
                 {

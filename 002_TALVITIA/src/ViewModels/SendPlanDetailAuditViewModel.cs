@@ -59,10 +59,10 @@ namespace TALVITIA.ViewModels
             AgreeCount = _sendPlan.AgreeCount;
             try
             {
-                var client1 = await new TALVITIAClient<Product>("Product").GetAsync(_sendPlan.ProductId.Value);
-                if (client1 != null)
+                var product = await new TALVITIAClient<Product>("Product").GetAsync(_sendPlan.ProductId.Value);
+                if (product != null)
                 {
-                    ProductName = client1.ProductName;
+                    ProductName = product.ProductName;
                 }
             }
             catch (Exception ex)
@@ -78,10 +78,10 @@ namespace TALVITIA.ViewModels
             try
             {
                 var client = new TALVITIAClient<SendPlan>("SendPlan");
-                var objJson = await client.GetAsync(_sendPlan.PlanId);
-                if (objJson != null)
+                var obj = await client.GetAsync(_sendPlan.PlanId);
+                if (obj != null)
                 {
-                    _sendPlan = objJson;
+                    _sendPlan = obj;
                     BindSendPlan();
                 }
             }

@@ -15,7 +15,7 @@ namespace TALVITIA.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ClueDetailPage : ContentPage
     {
-        ClueDetailViewModel ClueDetailData;
+        ClueDetailViewModel _viewModel;
 
         /// <summary>
         /// Layout, bindings and the call/SMS commands all come from the compiled XAML.
@@ -26,7 +26,7 @@ namespace TALVITIA.Views
             InitializeComponent();
             // The view model needs this page (FindByName, Call); Shell query parameters reach it
             // only as the BindingContext.
-            BindingContext = ClueDetailData = new ClueDetailViewModel(this);
+            BindingContext = _viewModel = new ClueDetailViewModel(this);
             Resources["PersonItemTemplate"] = CreatePersonItemTemplate();
         }
 
@@ -80,9 +80,9 @@ namespace TALVITIA.Views
 
                 // Tapping the name label is wired separately from the whole-row tap, so the name
                 // carries its own recognizer on top of the grid's.
-                var removeTap = new TapGestureRecognizer();
-                removeTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
-                labelName.GestureRecognizers.Add(removeTap);
+                var nameTap = new TapGestureRecognizer();
+                nameTap.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
+                labelName.GestureRecognizers.Add(nameTap);
 
                 return new ViewCell { View = grid };
             });

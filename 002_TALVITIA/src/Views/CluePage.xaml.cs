@@ -53,7 +53,7 @@ namespace TALVITIA.Views
                 });
             }
         }
-        private void refNewClue_Refreshing(object sender, EventArgs e)
+        private void refClue_Refreshing(object sender, EventArgs e)
         {
             refClue.IsEnabled = false;
             lstClue.IsEnabled = false;
@@ -70,7 +70,7 @@ namespace TALVITIA.Views
         /// async void because it is an event handler; an exception from LoadData is not observed by
         /// the caller.
         /// </summary>
-        private async void lstNewClue_RemainingItemsThresholdReached(object sender, EventArgs e)
+        private async void lstClue_RemainingItemsThresholdReached(object sender, EventArgs e)
         {
             refClue.IsEnabled = false;
             lstClue.IsEnabled = false;

@@ -32,7 +32,7 @@ namespace TALVITIA.Views
             await PopupNavigation.Instance.PopAsync(true);
         }
 
-        private void txtProvince_SelectedIndexChanged(object sender, EventArgs e)
+        private void txtComType_SelectedIndexChanged(object sender, EventArgs e)
         {
             // Runs on every picker selection change, so tags reload each time the customer type
             // changes.

@@ -63,8 +63,8 @@ namespace TALVITIA.Views
                 // A followed lead is deleted before the complaint is posted; if the delete fails
                 // the button is enabled again and no complaint is sent.
                 resid = _customer.customer.ResId.ToString();
-                TALVITIAClient<bool> client1 = new TALVITIAClient<bool>("Customer");
-                if(!await client1.DeleteAsync(_customer.CusId.ToString()))
+                TALVITIAClient<bool> customerClient = new TALVITIAClient<bool>("Customer");
+                if(!await customerClient.DeleteAsync(_customer.CusId.ToString()))
                 {
                     btn.IsEnabled = true;
                     return;

@@ -48,18 +48,15 @@ namespace TALVITIA.Views
 
             try
             {
-                byte[] m;
                 using (var stream = file.GetStream())
                 {
-                    m = await ImageHelper.CompressImage(stream);
-
-                    var png = m;
+                    byte[] imageFile = await ImageHelper.CompressImage(stream);
 
                     // The lambda builds a new stream from the byte array on every call, so the
                     // preview can be reloaded after the camera stream is disposed.
-                    imageFile.Source = ImageSource.FromStream(() => ImageHelper.BytesToStream(png));
+                    imgFeedback.Source = ImageSource.FromStream(() => ImageHelper.BytesToStream(imageFile));
 
-                    _viewModel.ImageFile = png;
+                    _viewModel.ImageFile = imageFile;
                     stream.Close();
                     stream.Dispose();
                 }

@@ -40,18 +40,18 @@ namespace TALVITIA.Views
                 return CrossSettings.Current;
             }
         }
-        private static string _userToken = null;
         private static string _customerToken = null;
+        private static string _productToken = null;
 
         public static string ProductToken
         {
-            get { return _customerToken; }
+            get { return _productToken; }
             set { AppSettings.AddOrUpdateValue("products_token", value); }
         }
 
         public static string CustomerToken
         {
-            get { return _userToken; }
+            get { return _customerToken; }
             set { AppSettings.AddOrUpdateValue("customers_token", value); }
         }
         #endregion
@@ -62,8 +62,8 @@ namespace TALVITIA.Views
         public CreateSendPlanPage()
         {
             InitializeComponent();
-            // fo builds the recipient card, whose swipe "移除" calls the view model's btnDelete.
-            ItemsListView.ItemTemplate = new DataTemplate(new fo().LoadDataTemplate);
+            // CustomerCardTemplate builds the recipient card, whose swipe "移除" calls the view model's btnDelete.
+            ItemsListView.ItemTemplate = new DataTemplate(new CustomerCardTemplate().LoadDataTemplate);
             BindingContext = _viewModel = new CreateSendPlanViewModel(this);
             // 仅IOS平台需要添加
             if(DeviceInfo.Platform == DevicePlatform.iOS)
@@ -185,7 +185,7 @@ namespace TALVITIA.Views
             return label;
         }
 
-        internal sealed partial class fo
+        internal sealed partial class CustomerCardTemplate
         {
             /// <summary>
             /// Builds one customer card for the send-plan list: a SwipeView whose right swipe

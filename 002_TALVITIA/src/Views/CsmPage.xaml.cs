@@ -146,11 +146,11 @@ namespace TALVITIA.Views
                 };
 
                 var grid = new Grid { StyleId = "gvComType" };
-                CreateSendPlanPage.fo.FillCustomerCard(grid);
+                CreateSendPlanPage.CustomerCardTemplate.FillCustomerCard(grid);
                 grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
                 //发送状态
-                var sendStateLabel = CreateSendPlanPage.fo.CreateInfoLabel("SendState", LayoutOptions.Start);
+                var sendStateLabel = CreateSendPlanPage.CustomerCardTemplate.CreateInfoLabel("SendState", LayoutOptions.Start);
                 Grid.SetColumn(sendStateLabel, 0);
                 Grid.SetColumnSpan(sendStateLabel, 2);
                 Grid.SetRow(sendStateLabel, 3);
