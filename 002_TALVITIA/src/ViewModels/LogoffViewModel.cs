@@ -13,7 +13,7 @@ namespace TALVITIA.ViewModels
     [QueryProperty(nameof(FuncId), "FuncId")]
     public class LogoffViewModel : BaseViewModel
     {
-        public Command VerifCodeLoginCommand { get; }
+        public Command ApplyLogoffCommand { get; }
         public Command VerifCodeCommand { get; }
         public Command ReSendVerifCodeCommand { get; }
 
@@ -28,7 +28,7 @@ namespace TALVITIA.ViewModels
         public LogoffViewModel(LogoffPage page)
         {
             _page = page;
-            VerifCodeLoginCommand = new Command(OnVerifCodeLoginClicked);
+            ApplyLogoffCommand = new Command(OnApplyLogoffClicked);
             IsEnabled = true;
             FirstPageIsVisible = true;
             VerifCodeIsVisible = false;
@@ -38,7 +38,7 @@ namespace TALVITIA.ViewModels
             VerifCodeCommand = new Command(OnVerifCodeClicked);
             // Resend reuses the first handler, so it asks for confirmation again and restarts the
             // 60-second countdown.
-            ReSendVerifCodeCommand = new Command(OnVerifCodeLoginClicked, ValidateReSend);
+            ReSendVerifCodeCommand = new Command(OnApplyLogoffClicked, ValidateReSend);
 
             // Any property change re-evaluates Resend, so it turns on when IsReSendVerifCode
             // becomes true.
@@ -89,7 +89,7 @@ namespace TALVITIA.ViewModels
             }
         }
 
-        private async void OnVerifCodeLoginClicked()
+        private async void OnApplyLogoffClicked()
         {
             if (!await Shell.Current.DisplayAlert("", "账号注销将删除您账号下所有数据且不可找回，确认注销吗？", "注销并删除数据", "再想想"))
                 return;

@@ -16,14 +16,14 @@ namespace TALVITIA.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ResourceDetailPage : ContentPage
     {
-        private ResourceDetailViewModel _view;
+        private ResourceDetailViewModel _viewModel;
         private Grid gvComType;
         private Button btnCollect;
         private CollectionView ItemsListView;
         public ResourceDetailPage()
         {
             InitializeComponent();
-            this.BindingContext = _view = new ResourceDetailViewModel(this);
+            this.BindingContext = _viewModel = new ResourceDetailViewModel(this);
 
             if (DeviceInfo.Platform == DevicePlatform.iOS)
             {
@@ -39,7 +39,7 @@ namespace TALVITIA.Views
                 });
             }
         }
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void btnCollect_Clicked(object sender, EventArgs e)
         {
             Button btn = sender as Button;
             try
@@ -47,12 +47,12 @@ namespace TALVITIA.Views
                 TALVITIAClient<string> client = new TALVITIAClient<string>("Resource");
                 // The current flag picks the direction. Unfollowing asks for confirmation first;
                 // following does not.
-                if (_view.resource.IsCollect)
+                if (_viewModel.resource.IsCollect)
                 {
                     if (await DisplayAlert("", "是否取消关注？取消后该客户相关信息将被删除且不可恢复", "确定", "取消"))
                     {
                         List<Guid> lstId = new List<Guid>();
-                        lstId.Add(_view.resource.ResId);
+                        lstId.Add(_viewModel.resource.ResId);
                         btn.IsEnabled = false;
                         var r = await client.UnCollect(lstId);
                         btn.IsEnabled = true;
@@ -60,7 +60,7 @@ namespace TALVITIA.Views
                         {
                             // The flag changes only after the server reports success, so the next
                             // tap takes the matching branch.
-                            _view.resource.IsCollect = false;
+                            _viewModel.resource.IsCollect = false;
                             btn.Text = "+关注";
                             btn.TextColor = Color.FromHex("#DD492B");
                             btn.BorderColor = Color.FromHex("#DD492B");
@@ -75,7 +75,7 @@ namespace TALVITIA.Views
                 else
                 {
                     List<Guid> lstId = new List<Guid>();
-                    lstId.Add(_view.resource.ResId);
+                    lstId.Add(_viewModel.resource.ResId);
                     // The button is disabled during the request so a second tap cannot send a
                     // duplicate follow.
                     btn.IsEnabled = false;
@@ -86,7 +86,7 @@ namespace TALVITIA.Views
                     // no message shown.
                     if (result != null && result.Count() == lstId.Count)
                     {
-                        _view.resource.IsCollect = true;
+                        _viewModel.resource.IsCollect = true;
                         btn.Text = "已关注";
                         btn.TextColor = Color.Gray;
                         btn.BorderColor = Color.Gray;
@@ -251,7 +251,7 @@ namespace TALVITIA.Views
             btnCollect.SetBinding(BindableObject.BindingContextProperty, ".");
             btnCollect.IsEnabled = true;
             btnCollect.BackgroundColor = Color.White;
-            btnCollect.Clicked += Button_Clicked;
+            btnCollect.Clicked += btnCollect_Clicked;
             buttonLayout.Children.Add(btnCollect);
 
             gvComType.Children.Add(buttonLayout);

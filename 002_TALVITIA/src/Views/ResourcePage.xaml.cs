@@ -22,7 +22,6 @@ namespace TALVITIA.Views
         /// and following one or all shown companies.
         /// </summary>
         ResourceViewModel _viewModel;
-        readonly ResourceViewModel viewModel;
         /// <summary>
         /// Maps a followed resource's ResId to the first id returned by NewCollect; only single
         /// follows made on this page are tracked, and the values become Constants.CusIDList once
@@ -41,7 +40,7 @@ namespace TALVITIA.Views
             {
                 iosView.IsVisible = true;
             }
-            BindingContext = _viewModel = viewModel = new ResourceViewModel(this);
+            BindingContext = _viewModel = new ResourceViewModel(this);
             LoadQueryKey();
         }
         public async void LoadQueryKey()
@@ -52,13 +51,13 @@ namespace TALVITIA.Views
             // the first child, followed by one button per saved key.
             if (listQueryKey != null)
             {
-                btnQueryKey.Children.Clear();
+                slQueryKey.Children.Clear();
                 var label = new Xamarin.Forms.Label { Text = "历史:" };
                 label.VerticalOptions = Xamarin.Forms.LayoutOptions.Center;
                 label.HorizontalOptions = Xamarin.Forms.LayoutOptions.Start;
                 label.FontSize = 10;
                 label.TextColor = Xamarin.Forms.Color.FromHex("#595857");
-                btnQueryKey.Children.Add(label);
+                slQueryKey.Children.Add(label);
                 foreach (var item in listQueryKey)
                 {
                     var btn = new Button
@@ -77,16 +76,16 @@ namespace TALVITIA.Views
                     // The key record travels with the button; the click handler reads only the
                     // button text.
                     btn.BindingContext = item;
-                    btn.Clicked += Btn_Clicked;
-                    btnQueryKey.Children.Add(btn);
+                    btn.Clicked += QueryKeyButton_Clicked;
+                    slQueryKey.Children.Add(btn);
                 }
             }
         }
-        private void Btn_Clicked(object sender, EventArgs e)
+        private void QueryKeyButton_Clicked(object sender, EventArgs e)
         {
-            var atn = sender as Button;
+            var btn = sender as Button;
             // The shortcut's text becomes the search key, then the list reloads with it.
-            _viewModel.Key = atn.Text;
+            _viewModel.Key = btn.Text;
             if (DeviceInfo.Platform == DevicePlatform.Android)
             {
                 androidSearchBar.Focus();
@@ -135,7 +134,7 @@ namespace TALVITIA.Views
                 ExceptionHelper.HandlingExceptions(ex);
             }
         }
-        private async void Button_Clicked(object sender, EventArgs e)
+        private async void btnFollow_Clicked(object sender, EventArgs e)
         {
             var btn = sender as Button;
             try
@@ -158,7 +157,7 @@ namespace TALVITIA.Views
                         if (result)
                         {
                             // Update the model and restyle in place instead of reloading the list;
-                            // the styles must match Button_BindingContextChanged.
+                            // the styles must match btnFollow_BindingContextChanged.
                             resource.IsCollect = false;
                             btn.Text = "+关注";
                             btn.TextColor = Color.FromHex("#DD492B");
@@ -285,7 +284,7 @@ namespace TALVITIA.Views
         /// Recycled list cells receive a new Resource through the binding context, so the follow
         /// button's text and colours are reset here from IsCollect.
         /// </summary>
-        private void Button_BindingContextChanged(object sender, EventArgs e)
+        private void btnFollow_BindingContextChanged(object sender, EventArgs e)
         {
             var btn = sender as Button;
             var data = btn.BindingContext as Resource;
@@ -312,10 +311,10 @@ namespace TALVITIA.Views
         {
             Device.BeginInvokeOnMainThread(() =>
             {
-                if (!viewModel.IsWaiting)
+                if (!_viewModel.IsWaiting)
                 {
-                    viewModel.ShowNoData = viewModel.Items.Count == 0;
-                    viewModel.IsWaiting = false;
+                    _viewModel.ShowNoData = _viewModel.Items.Count == 0;
+                    _viewModel.IsWaiting = false;
                 }
 
             });
@@ -351,7 +350,7 @@ namespace TALVITIA.Views
         /// <summary>
         /// 检查是否正在操作
         /// </summary>
-        bool validEsc(ContentView view)
+        bool IsIdle(ContentView view)
         {
             // With no ResourceViewModel as binding context there is no busy state to check, so
             // relay is allowed.
@@ -657,7 +656,7 @@ namespace TALVITIA.Views
                 Grid.SetColumnSpan(btnFollow, 2);
                 // The handler is attached before the binding context is bound, so it also runs for
                 // the first context the button receives, not only for later ones.
-                btnFollow.BindingContextChanged += Button_BindingContextChanged;
+                btnFollow.BindingContextChanged += btnFollow_BindingContextChanged;
                 // Binding the button's context to "." gives the handler the same lead object the
                 // card shows.
                 btnFollow.SetBinding(Button.BindingContextProperty, ".");
@@ -665,7 +664,7 @@ namespace TALVITIA.Views
                 btnFollow.BackgroundColor = Color.White;
                 // The follow button uses a Clicked handler instead of a view-model command, so
                 // follow behaviour lives in the page rather than in ResourceViewModel.
-                btnFollow.Clicked += Button_Clicked;
+                btnFollow.Clicked += btnFollow_Clicked;
                 stackLayoutButtons.Children.Add(btnFollow);
 
                 //打电话

@@ -64,13 +64,13 @@ namespace TALVITIA.Views
 
             try
             {
-                var json = await _client.DoPostString("DoAgree", new Dictionary<string, string> { { "id", currentSendPlan.PlanId.ToString() }, { "opinion", answer } });
+                var reply = await _client.DoPostString("DoAgree", new Dictionary<string, string> { { "id", currentSendPlan.PlanId.ToString() }, { "opinion", answer } });
                 // The server reports success with an empty reply; any other text is the failure
                 // reason and is shown as-is.
-                if (string.IsNullOrEmpty(json))
+                if (string.IsNullOrEmpty(reply))
                     await this._viewModel.LoadSendPlan();
                 else
-                    await this.DisplayAlert("", "审批失败！\n" + json, "知道了");
+                    await this.DisplayAlert("", "审批失败！\n" + reply, "知道了");
             }
             catch (Exception ex)
             {
@@ -90,11 +90,11 @@ namespace TALVITIA.Views
 
             try
             {
-                var json = await _client.DoPostString("DoDisagree", new Dictionary<string, string> { { "id", currentSendPlan.PlanId.ToString() }, { "opinion", answer } });
-                if (string.IsNullOrEmpty(json))
+                var reply = await _client.DoPostString("DoDisagree", new Dictionary<string, string> { { "id", currentSendPlan.PlanId.ToString() }, { "opinion", answer } });
+                if (string.IsNullOrEmpty(reply))
                     await this._viewModel.LoadSendPlan();
                 else
-                    await this.DisplayAlert("", "审批失败！" + json, "知道了");
+                    await this.DisplayAlert("", "审批失败！" + reply, "知道了");
             }
             catch (Exception ex)
             {

@@ -308,11 +308,11 @@ namespace TALVITIA.Views
             {
                 var paras = new Dictionary<string, string>() {
                     { "id", plan.PlanId.ToString() } };
-                string rel = await _client.DoPostString("DoDelete", paras);
+                string reply = await _client.DoPostString("DoDelete", paras);
 
                 // The server reports success as an empty string and otherwise returns the error
                 // text, which is appended to the failure message.
-                if (rel == "")
+                if (reply == "")
                 {
                     await DisplayAlert("", "删除成功！", "知道了");
                     // The plan has been deleted, so there is nothing left to reload. The page
@@ -321,7 +321,7 @@ namespace TALVITIA.Views
                 }
                 else
                 {
-                    await DisplayAlert("", "删除失败：" + rel, "知道了");
+                    await DisplayAlert("", "删除失败：" + reply, "知道了");
                 }
 
             }
@@ -335,9 +335,9 @@ namespace TALVITIA.Views
             {
                 var paras = new Dictionary<string, string>() {
                     { "id", plan.PlanId.ToString() } };
-                string rel = await _client.DoPostString("DoStop", paras);
+                string reply = await _client.DoPostString("DoStop", paras);
 
-                if (rel == "")
+                if (reply == "")
                 {
                     // After a pause, reloading the plan from the server brings the shown state and
                     // buttons up to date without leaving the page.
@@ -345,7 +345,7 @@ namespace TALVITIA.Views
                 }
                 else
                 {
-                    await DisplayAlert("", "暂停失败！" + rel, "知道了");
+                    await DisplayAlert("", "暂停失败！" + reply, "知道了");
                 }
 
             }
@@ -359,15 +359,15 @@ namespace TALVITIA.Views
             {
                 var paras = new Dictionary<string, string>() {
                     { "id", plan.PlanId.ToString() } };
-                string rel = await _client.DoPostString("DoContinue", paras);
+                string reply = await _client.DoPostString("DoContinue", paras);
 
-                if (rel == "")
+                if (reply == "")
                 {
                     await _viewModel.LoadSendPlan();
                 }
                 else
                 {
-                    await DisplayAlert("", "继续失败！" + rel, "知道了");
+                    await DisplayAlert("", "继续失败！" + reply, "知道了");
                 }
 
             }
@@ -381,15 +381,15 @@ namespace TALVITIA.Views
             {
                 var paras = new Dictionary<string, string>() {
                     { "id", plan.PlanId.ToString() } };
-                string rel = await _client.DoPostString("DoNullify", paras);
+                string reply = await _client.DoPostString("DoNullify", paras);
 
-                if (rel == "")
+                if (reply == "")
                 {
                     await _viewModel.LoadSendPlan();
                 }
                 else
                 {
-                    await DisplayAlert("", "停用失败！" + rel, "知道了");
+                    await DisplayAlert("", "停用失败！" + reply, "知道了");
                 }
 
             }
