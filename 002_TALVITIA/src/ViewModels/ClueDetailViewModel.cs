@@ -59,8 +59,7 @@ namespace TALVITIA.ViewModels
                 var clientDelt = new TALVITIAClient<bool>(nameof(Customer));
                 // CusId is sent as the raw query string value. A false result leaves the user on
                 // this page with no message.
-                bool cbool = await clientDelt.DeleteAsync(CusId);
-                if (cbool)
+                if (await clientDelt.DeleteAsync(CusId))
                 {
                     await Shell.Current.DisplayAlert("集客云", "已取消！", "知道了");
                     await Shell.Current.GoToAsync("..");

@@ -177,8 +177,7 @@ namespace TALVITIA.ViewModels
                             lstId.Add((cus as Customer).CusId);
                         }
                         var client = new TALVITIAClient<bool>("Customer");
-                        var r = await client.UnCollect(lstId);
-                        if (r)
+                        if (await client.UnCollect(lstId))
                         {
                             // A full reload and count refresh follow, because the removed leads
                             // may sit on any status and page.
@@ -200,8 +199,7 @@ namespace TALVITIA.ViewModels
             if (result)
             {
                 var client = new TALVITIAClient<bool>("Customer");
-                var b = await client.DeleteAsync(v.CusId.ToString());
-                if (b)
+                if (await client.DeleteAsync(v.CusId.ToString()))
                 {
                     // Only the local row is removed; the list is not reloaded, but the counts are
                     // refreshed whether or not the delete succeeded.

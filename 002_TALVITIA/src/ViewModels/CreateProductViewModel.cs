@@ -59,8 +59,8 @@ namespace TALVITIA.ViewModels
                     try
                     {
                         var client = new TALVITIAClient<object>("MinIO");
-                        var filestream = await client.DownloadFile(_product.MainImageFileName);
-                        (_page.FindByName("imgProduct") as Image).Source = filestream.BytesToImage();
+                        var bytes = await client.DownloadFile(_product.MainImageFileName);
+                        (_page.FindByName("imgProduct") as Image).Source = bytes.BytesToImage();
                         // Once an existing image is shown the upload button is hidden; a failed
                         // download brings it back.
                         UpButtonIsVisible = false;

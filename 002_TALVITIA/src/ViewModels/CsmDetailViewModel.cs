@@ -46,8 +46,7 @@ namespace TALVITIA.ViewModels
         {
             // The title warns that all data related to the customer is removed and cannot be
             // restored.
-            var action = await Shell.Current.DisplayAlert("是否删除此客户？", "该客户相关信息将被彻底删除且不可恢复！", "确定","取消");
-            if (action)
+            if (await Shell.Current.DisplayAlert("是否删除此客户？", "该客户相关信息将被彻底删除且不可恢复！", "确定","取消"))
             {
                 var webservice = new TALVITIAClient<bool>("Customer");
                 // Sends CusId as it arrived in the query string, without parsing it as a Guid
@@ -80,8 +79,7 @@ namespace TALVITIA.ViewModels
         {
             try
             {
-                var action = await _page.DisplayAlert("", "是否删除当前联系人？", "确定", "取消");
-                if (action)
+                if (await _page.DisplayAlert("", "是否删除当前联系人？", "确定", "取消"))
                 {
                     var webservice = new TALVITIAClient<bool>("CustomerPerson");
                     // Reloads the contact list only after a confirmed delete. Any exception,
@@ -134,8 +132,7 @@ namespace TALVITIA.ViewModels
         {
             try
             {
-                var action = await _page.DisplayAlert("", "是否删除当前记录？", "确定", "取消");
-                if (action)
+                if (await _page.DisplayAlert("", "是否删除当前记录？", "确定", "取消"))
                 {
                     var webservice = new TALVITIAClient<bool>("ContactRecord");
                     bool success = await webservice.DeleteAsync(v.RecordId.ToString());

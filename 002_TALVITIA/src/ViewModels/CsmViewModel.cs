@@ -36,8 +36,7 @@ namespace TALVITIA.ViewModels
         public Command<Customer> btnDelete { get; }
         async void btnDelete_Clicked(Customer v)
         {
-            var action = await _page.DisplayAlert("是否删除此客户？", "该客户相关信息将被彻底删除且不可恢复！", "确定", "取消");
-            if (action)
+            if (await _page.DisplayAlert("是否删除此客户？", "该客户相关信息将被彻底删除且不可恢复！", "确定", "取消"))
             {
                 var webservice = new TALVITIAClient<bool>("Customer");
                 // The item is removed from the list only on confirmed success, so the list stays
@@ -53,8 +52,7 @@ namespace TALVITIA.ViewModels
         async void btnSendSms_Clicked(Customer v)
         {
             // The message warns that each SMS costs one credit.
-            var action = await Shell.Current.DisplayAlert("是否立即发送短信？", "每条短信将消耗1个云豆。", "立即发短信", "取消");
-            if (action)
+            if (await Shell.Current.DisplayAlert("是否立即发送短信？", "每条短信将消耗1个云豆。", "立即发短信", "取消"))
             {
                 // Passes the chosen customer to the send-plan page through shared static state
                 // rather than the query string, replacing any earlier selection.

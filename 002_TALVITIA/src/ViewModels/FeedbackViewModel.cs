@@ -80,9 +80,8 @@ namespace TALVITIA.ViewModels
             bool result = await _page.DisplayAlert("", "是否删除此反馈？", "确定", "取消");
             if (result)
             {
-                TALVITIAClient<bool> _client = new TALVITIAClient<bool>("Feedback");
-                var issuccess = await _client.DeleteAsync(feedback.FeedbackId.ToString());
-                if (issuccess)
+                TALVITIAClient<bool> client = new TALVITIAClient<bool>("Feedback");
+                if (await client.DeleteAsync(feedback.FeedbackId.ToString()))
                     OnAppearing();
             }
         }

@@ -344,7 +344,7 @@ namespace TALVITIA.ViewModels
             if (!checking)
             {
                 // Toggling "全部" sets every other city to the same state.
-                if ((sender as CheckBox).BindingContext is District tag && tag.DistName == "全部")
+                if ((sender as CheckBox).BindingContext is District city && city.DistName == "全部")
                 {
                     foreach (CheckBox item in citychecklist)
                     {
@@ -489,7 +489,7 @@ namespace TALVITIA.ViewModels
                 VerticalOptions = LayoutOptions.Center,
                 WidthRequest = 25
             };
-            chk.CheckedChanged += CheckBox_CheckedChanged;
+            chk.CheckedChanged += TagCheckBox_CheckedChanged;
             tagchecklist.Add(chk);
 
             Label lbl = new Label
@@ -534,7 +534,7 @@ namespace TALVITIA.ViewModels
             grid.Children.Add(btn, col, row);
 
         }
-        private void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
+        private void TagCheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             // Depends on the same CheckBox → StackLayout → Frame nesting built in CreateTagButton.
             var pnl = (sender as CheckBox).Parent.Parent as Frame;
@@ -574,7 +574,7 @@ namespace TALVITIA.ViewModels
         {
 
             var chk = ((frame.Content as StackLayout)).Children[0] as CheckBox;
-            // Toggling the box raises CheckBox_CheckedChanged, which recolours the frame, so no
+            // Toggling the box raises TagCheckBox_CheckedChanged, which recolours the frame, so no
             // colour change is needed here.
             chk.IsChecked = !chk.IsChecked;
 

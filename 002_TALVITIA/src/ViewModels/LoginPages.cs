@@ -33,7 +33,7 @@ namespace TALVITIA.ViewModels
         TALVITIAClient<object> _client;
         public bool isAgree = false;
 
-        Login1Page Login1Page;
+        Login1Page _page;
 
         /// <summary>
         /// The page is held so the view model can look up its named controls (txtMobile and others)
@@ -41,7 +41,7 @@ namespace TALVITIA.ViewModels
         /// </summary>
         public Login1ViewModel(Login1Page page)
         {
-            Login1Page = page;
+            _page = page;
             Title = "集客云";
 
             _client = new TALVITIAClient<object>("Login");
@@ -114,13 +114,13 @@ namespace TALVITIA.ViewModels
                 if (string.IsNullOrEmpty(mobile))
                 {
                     Message = $"请输入手机号！";
-                    (Login1Page.FindByName("txtMobile") as Entry).Focus();
+                    (_page.FindByName("txtMobile") as Entry).Focus();
                     return;
                 }
                 if (!StringHelper.IsMobile(mobile))
                 {
                     Message = $"请输入正确的手机号！";
-                    (Login1Page.FindByName("txtMobile") as Entry).Focus();
+                    (_page.FindByName("txtMobile") as Entry).Focus();
                     return;
                 }
 
@@ -194,11 +194,11 @@ namespace TALVITIA.ViewModels
         #region 以下属性和方法
 
         TALVITIAClient<object> _client;
-        Login2Page regPage;
+        Login2Page _page;
 
         public Login2ViewModel(Login2Page page)
         {
-            regPage = page;
+            _page = page;
             Title = "集客云";
 
             _client = new TALVITIAClient<object>("Login");
@@ -211,7 +211,7 @@ namespace TALVITIA.ViewModels
         /// </summary>
         public void OnAppearing()
         {
-            (regPage.FindByName("btnNext") as Button).IsEnabled = false;
+            (_page.FindByName("btnNext") as Button).IsEnabled = false;
             OnSendVerifCode();
         }
         #endregion
@@ -268,9 +268,9 @@ namespace TALVITIA.ViewModels
         {
             try
             {
-                (regPage.FindByName("btnReSendVerifCode") as Button).IsEnabled = false;
-                (regPage.FindByName("btnReSendVerifCode") as Button).BackgroundColor = Color.White;
-                (regPage.FindByName("btnReSendVerifCode") as Button).TextColor = Color.DimGray;
+                (_page.FindByName("btnReSendVerifCode") as Button).IsEnabled = false;
+                (_page.FindByName("btnReSendVerifCode") as Button).BackgroundColor = Color.White;
+                (_page.FindByName("btnReSendVerifCode") as Button).TextColor = Color.DimGray;
                 ReSendButtonText = $"60秒后重新发送";
 
                 // The object is not refreshed before sending, so the mobile set on the earlier
@@ -282,13 +282,13 @@ namespace TALVITIA.ViewModels
                 {
                     Message = Constants.CurrentLoginInfo.CommandResultMessage;
                     ReSendButtonText = $"重新发送验证码";
-                    (regPage.FindByName("btnReSendVerifCode") as Button).IsEnabled = true;
-                    (regPage.FindByName("btnReSendVerifCode") as Button).TextColor = Color.Blue;
+                    (_page.FindByName("btnReSendVerifCode") as Button).IsEnabled = true;
+                    (_page.FindByName("btnReSendVerifCode") as Button).TextColor = Color.Blue;
                     return;
                 }
 
                 int countdown = 0;
-                (regPage.FindByName("txtVerifCode") as Entry).Focus();
+                (_page.FindByName("txtVerifCode") as Entry).Focus();
                 // Ticks once a second. Each tick lowers the label through the main thread, so
                 // countdown reaches 60 after about 60 ticks; the next tick then enables the button
                 // again and returns false to stop the timer.
@@ -297,9 +297,9 @@ namespace TALVITIA.ViewModels
                     if (countdown == 60)
                     {
                         ReSendButtonText = $"重新发送验证码";
-                        (regPage.FindByName("btnReSendVerifCode") as Button).IsEnabled = true;
-                        (regPage.FindByName("btnReSendVerifCode") as Button).BackgroundColor = Color.White;
-                        (regPage.FindByName("btnReSendVerifCode") as Button).TextColor = Color.Blue;
+                        (_page.FindByName("btnReSendVerifCode") as Button).IsEnabled = true;
+                        (_page.FindByName("btnReSendVerifCode") as Button).BackgroundColor = Color.White;
+                        (_page.FindByName("btnReSendVerifCode") as Button).TextColor = Color.Blue;
                         return false;
                     }
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
@@ -323,7 +323,7 @@ namespace TALVITIA.ViewModels
         {
             try
             {
-                (regPage.FindByName("btnNext") as Button).IsEnabled = false;
+                (_page.FindByName("btnNext") as Button).IsEnabled = false;
                 Message = "";
                 RefreshLoginInfo();
 
@@ -332,19 +332,19 @@ namespace TALVITIA.ViewModels
                 // Any result other than -1 counts as a passed code check.
                 if (Constants.CurrentLoginInfo.CommandResult != -1)
                 {
-                    (regPage.FindByName("btnNext") as Button).IsEnabled = true;
+                    (_page.FindByName("btnNext") as Button).IsEnabled = true;
                     await Shell.Current.GoToAsync($"{nameof(Login4Page)}?Mobile={Mobile}");
                 }
                 else
                 {
                     Message = $"验证码不正确，请重新录入！";
-                    (regPage.FindByName("txtVerifCode") as Entry).Focus();
+                    (_page.FindByName("txtVerifCode") as Entry).Focus();
                 }
             }
             catch (Exception ex)
             {
                 Message = ex.Message;
-                (regPage.FindByName("btnNext") as Button).IsEnabled = true;
+                (_page.FindByName("btnNext") as Button).IsEnabled = true;
             }
         }
         #endregion
@@ -372,10 +372,10 @@ namespace TALVITIA.ViewModels
         #region 以下属性和方法
 
         TALVITIAClient<object> _client;
-        Login3Page Login3Page;
+        Login3Page _page;
         public Login3ViewModel(Login3Page page)
         {
-            Login3Page = page;
+            _page = page;
             Title = "集客云";
 
             _client = new TALVITIAClient<object>("Login");
@@ -478,14 +478,14 @@ namespace TALVITIA.ViewModels
                 {
                     ButtonIsEnabled = true;
                     Message = Constants.CurrentLoginInfo.CommandResultMessage;
-                    (Login3Page.FindByName("txtChkPsw") as Entry).Focus();
+                    (_page.FindByName("txtChkPsw") as Entry).Focus();
                 }
             }
             catch (Exception ex)
             {
                 ButtonIsEnabled = true;
                 Message = ex.Message;
-                (Login3Page.FindByName("txtChkPsw") as Entry).Focus();
+                (_page.FindByName("txtChkPsw") as Entry).Focus();
             }
         }
         #endregion
@@ -513,11 +513,11 @@ namespace TALVITIA.ViewModels
 
         TALVITIAClient<object> _client;
 
-        Login4Page Login4Page;
+        Login4Page _page;
 
         public Login4ViewModel(Login4Page page)
         {
-            Login4Page = page;
+            _page = page;
 
             Title = "集客云";
 
@@ -590,7 +590,7 @@ namespace TALVITIA.ViewModels
                 if(password.Length<6)
                 {
                     Message = $"密码至少6位！";
-                    (Login4Page.FindByName("txtSetPsw") as Entry).Focus();
+                    (_page.FindByName("txtSetPsw") as Entry).Focus();
                     return;
                 }
                 Message = "";

@@ -168,10 +168,10 @@ namespace TALVITIA.ViewModels
 
         private async void Button_Clicked(object sender, EventArgs e)
         {
-            var btn = (sender as Button).BindingContext as ServiceProduct;
+            var product = (sender as Button).BindingContext as ServiceProduct;
             // The price is formatted with "###.##" and URL-encoded before it goes into the query
             // string; for 12.5 the Amount value is "12.5", and for 0 it is an empty string.
-            await Shell.Current.GoToAsync($"PaymentPage?FuncId=MA050202&Amount={UrlEncoder.Default.Encode(btn.CurrentPrice.ToString("###.##"))}&ProductId={btn.ServiceProductId}");
+            await Shell.Current.GoToAsync($"PaymentPage?FuncId=MA050202&Amount={UrlEncoder.Default.Encode(product.CurrentPrice.ToString("###.##"))}&ProductId={product.ServiceProductId}");
         }
 
         public void OnAppearing()

@@ -37,22 +37,22 @@ namespace TALVITIA.ViewModels
         }
 
         public Command<ServiceOrder> btnPay { get; }
-        private async void btnPay_Clicked(ServiceOrder user)
+        private async void btnPay_Clicked(ServiceOrder order)
         {
             // The choice from this prompt is not used, and no payment starts from here.
-            var result = await _page.DisplayAlert("", "是否支付此订单？", "支付", "取消");
+            await _page.DisplayAlert("", "是否支付此订单？", "支付", "取消");
         }
 
         public Command<ServiceOrder> btnDelete { get; }
-        private async void btnDelete_Clicked(ServiceOrder user)
+        private async void btnDelete_Clicked(ServiceOrder order)
         {
             var result = await _page.DisplayAlert("", "是否删除此订单？", "确定", "取消");
             if (result)
             {
-                var suc = await _client.DoPostString("DoDelete", new Dictionary<string, string>(){ { "id", user.ServiceOrderId } });
+                var reply = await _client.DoPostString("DoDelete", new Dictionary<string, string>(){ { "id", order.ServiceOrderId } });
                 // Success is judged by the server's reply text containing the delete-success
                 // message; any other reply is shown to the user as it is.
-                if (suc.Contains("删除成功"))
+                if (reply.Contains("删除成功"))
                 {
                     // After a delete the list reloads from page 1, so the paging stays in step
                     // with the server.
@@ -60,7 +60,7 @@ namespace TALVITIA.ViewModels
                 }
                 else
                 {
-                    await Shell.Current.DisplayAlert("", suc, "知道了");
+                    await Shell.Current.DisplayAlert("", reply, "知道了");
                 }
             }
         }

@@ -61,8 +61,8 @@ namespace TALVITIA.ViewModels
                         try
                         {
                             var client = new TALVITIAClient<object>("MinIO");
-                            var filestream = await client.DownloadFile(_Product.MainImageFileName);
-                            (_page.FindByName("imgProduct") as Image).Source = filestream.BytesToImage();
+                            var bytes = await client.DownloadFile(_Product.MainImageFileName);
+                            (_page.FindByName("imgProduct") as Image).Source = bytes.BytesToImage();
                         }
                         catch { }
                     }

@@ -51,8 +51,7 @@ namespace TALVITIA.ViewModels
             if(result)
             {
                 var client = new TALVITIAClient<bool>("Product");
-                var b = await client.DeleteAsync(product.ProductId.ToString());
-                if(b)
+                if (await client.DeleteAsync(product.ProductId.ToString()))
                 {
                     // After a successful delete the whole list is reloaded from the server rather
                     // than removing one row.

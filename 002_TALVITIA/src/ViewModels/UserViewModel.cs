@@ -143,8 +143,7 @@ namespace TALVITIA.ViewModels
             // dropped without a message.
             if (ConvertHelper.ToInt(result) > 0 && ConvertHelper.ToInt(result) <= 500)
             {
-                var issuccess = await _client.DoPost("AddMoney", new Dictionary<string, string> { { "userid", user.UserId.ToString() }, { "money", ConvertHelper.ToInt(result).ToString() } });
-                if (issuccess)
+                if (await _client.DoPost("AddMoney", new Dictionary<string, string> { { "userid", user.UserId.ToString() }, { "money", ConvertHelper.ToInt(result).ToString() } }))
                     ExecuteLoadItemsCommand();
                 else
                     await Shell.Current.DisplayAlert("", "加云豆出错", "知道了");

@@ -62,7 +62,8 @@ namespace TALVITIA.Views
         public CreateSendPlanPage()
         {
             InitializeComponent();
-            // CustomerCardTemplate builds the recipient card, whose swipe "移除" calls the view model's btnDelete.
+            // CustomerCardTemplate builds the recipient card, whose swipe "移除" calls the view
+            // model's btnDelete.
             ItemsListView.ItemTemplate = new DataTemplate(new CustomerCardTemplate().LoadDataTemplate);
             BindingContext = _viewModel = new CreateSendPlanViewModel(this);
             // 仅IOS平台需要添加

@@ -61,8 +61,7 @@ namespace TALVITIA.Views
             var fun = (sender as Button).BindingContext as Func;
             if (fun.FuncId == "MA0509")
             {
-                var deleteChoice = await DisplayAlert("", "是否退出当前账号？", "退出", "取消");
-                if (deleteChoice)
+                if (await DisplayAlert("", "是否退出当前账号？", "退出", "取消"))
                 {
                     Constants.CurrentLoginInfo.Command = "LogOut";
                     // The server is told about the sign-out before the local session ends, so if

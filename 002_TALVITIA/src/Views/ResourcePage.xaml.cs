@@ -101,8 +101,7 @@ namespace TALVITIA.Views
             var btn = sender as Button;
             try
             {
-                var isTrue = await DisplayAlert("", $"是否将当前展示的{_viewModel.Items.Count}家企业全部加关注？", "确定", "取消");
-                if (isTrue)
+                if (await DisplayAlert("", $"是否将当前展示的{_viewModel.Items.Count}家企业全部加关注？", "确定", "取消"))
                 {
                     var list = new List<Guid>();
                     foreach (var item in _viewModel.Items)
@@ -145,8 +144,7 @@ namespace TALVITIA.Views
                 // confirmation, others follow straight away.
                 if (resource.IsCollect)
                 {
-                    var isTrue = await DisplayAlert("是否取消关注？", "取消后该客户相关信息将被删除且不可恢复。", "确定", "取消");
-                    if (isTrue)
+                    if (await DisplayAlert("是否取消关注？", "取消后该客户相关信息将被删除且不可恢复。", "确定", "取消"))
                     {
                         //调用取消关注接口
                         var list = new List<System.Guid>();

@@ -54,9 +54,8 @@ namespace TALVITIA.Views
             Dictionary<string, string> posts = new Dictionary<string, string>();
             posts.Add("phones", phoneJson);
             posts.Add("msg", txtMessageText.Text);
-            var ret = await client.DoPost("SendSms", posts);
             // On failure the popup stays open with no message shown here, so the user can retry.
-            if (ret)
+            if (await client.DoPost("SendSms", posts))
             {
                 await DisplayAlert("", "发送成功！", "知道了");
                 await Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync();
