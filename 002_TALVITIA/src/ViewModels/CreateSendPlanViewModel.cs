@@ -101,16 +101,15 @@ namespace TALVITIA.ViewModels
 
                 // The id is saved before the loop because setting SelectedProduct inside the loop
                 // changes product.
-                Guid? SelectId = null;
-                if (product!=null)SelectId=product.ProductId;
+                Guid? selectedId = null;
+                if (product!=null)selectedId=product.ProductId;
 
                 foreach (var item in products)
                 {
                     Products.Add(item);
-                    if (SelectId.HasValue)
+                    if (selectedId.HasValue)
                     {
-                        var did = item.ProductId;
-                        if (did == SelectId.Value)
+                        if (item.ProductId == selectedId.Value)
                         {
                             SelectedProduct = item;
                         }
@@ -185,7 +184,7 @@ namespace TALVITIA.ViewModels
             };
             foreach (var cus in Items)
             {
-                var customer = new SendPlanChild()
+                var child = new SendPlanChild()
                 {
                     PlanId = obj.PlanId,
                     PlanChildId = Guid.NewGuid(),
@@ -198,7 +197,7 @@ namespace TALVITIA.ViewModels
                     SendStateText = "待审核",
                     PersonCount=cus.PersonCount
                 };
-                obj.SendPlanChildren.Add(customer);
+                obj.SendPlanChildren.Add(child);
             }
 
             try
@@ -218,11 +217,11 @@ namespace TALVITIA.ViewModels
                     // The cost count is fetched from the server after the plan exists, then
                     // compared with the balance. The plan is created either way; the top-up prompt
                     // is only advice.
-                    var miniprogramaycount = await client.GetCount(obj.PlanId.ToString());
+                    var sendCount = await client.GetCount(obj.PlanId.ToString());
                     var accountInfo =  await accountclient.GetAsync(Constants.CurrentLoginInfo.UserID);
                     // A failed account lookup gives no account, and the top-up advice is skipped.
                     btnSave.IsEnabled = true;
-                    if (miniprogramaycount > accountInfo?.TotalAccount)
+                    if (sendCount > accountInfo?.TotalAccount)
                     {
                         if (await Shell.Current.DisplayAlert("", "账户余额不足，是否立即充值？", "确认", "取消"))
                         {

@@ -328,12 +328,12 @@ namespace TALVITIA.ViewModels
 
             }
         }
-        string companyName;
+        string cusName;
         public string CusName
         {
             // Backs CusName, which is filled from the loaded customer.
-            get { return companyName; }
-            set { SetProperty(ref companyName, value); }
+            get { return cusName; }
+            set { SetProperty(ref cusName, value); }
         }
         string country;
         public string Country
@@ -359,11 +359,11 @@ namespace TALVITIA.ViewModels
             get { return mobiledisplay; }
             set { SetProperty(ref mobiledisplay, value); }
         }
-        string contacts;
+        string contactsDisplay;
         public string ContactsDisplay
         {
-            get { return contacts; }
-            set { SetProperty(ref contacts, value); }
+            get { return contactsDisplay; }
+            set { SetProperty(ref contactsDisplay, value); }
         }
         string district;
         public string District

@@ -53,10 +53,10 @@ namespace TALVITIA.ViewModels
         /// <summary>
         /// Opens the send popup addressed to this one registration's mobile number.
         /// </summary>
-        private async void btnSendSms_Clicked(Log Log)
+        private async void btnSendSms_Clicked(Log log)
         {
             var itemsSend = new List<string>();
-            itemsSend.Add(Log.Mobile);
+            itemsSend.Add(log.Mobile);
             await PopupNavigation.Instance.PushAsync(new SendSmsPage(itemsSend));
         }
         /// <summary>

@@ -255,7 +255,7 @@ namespace TALVITIA.ViewModels
             try
             {
                 Message = "";
-                StringBuilder likeTypes = new StringBuilder();
+                StringBuilder likeCitys = new StringBuilder();
                 foreach (CheckBox p in this.checklist)
                 {
                     var pi = p.BindingContext as District;
@@ -263,25 +263,25 @@ namespace TALVITIA.ViewModels
                     {
                         // Builds a comma-separated list of city names in grid order, e.g.
                         // "杭州市,宁波市".
-                        if (likeTypes.Length > 0)
+                        if (likeCitys.Length > 0)
                         {
-                            likeTypes.Append(",");
+                            likeCitys.Append(",");
                         }
-                        likeTypes.Append(pi.DistName);
+                        likeCitys.Append(pi.DistName);
                         // Once "全部" is reached the names collected so far plus "全部" are sent;
                         // later cities are skipped.
                         if (pi.DistName == "全部")
                             break;
                     }
                 }
-                if (likeTypes.Length == 0)
+                if (likeCitys.Length == 0)
                 {
                     Message = "请选择城市！";
                     return;
                 }
                 // Mobile and ProvinceName go into the query unencoded, unlike the other values, so
                 // characters such as '&' in them would split the query.
-                await Shell.Current.GoToAsync($"Register5Page?Mobile={Mobile}&Password={System.Text.Encodings.Web.UrlEncoder.Default.Encode(Password)}&UserName={System.Text.Encodings.Web.UrlEncoder.Default.Encode(UserName)}&CompanyName={System.Text.Encodings.Web.UrlEncoder.Default.Encode(CompanyName)}&LikeCitys={System.Text.Encodings.Web.UrlEncoder.Default.Encode(likeTypes.ToString())}&ProvinceName={Province.DistName}");
+                await Shell.Current.GoToAsync($"Register5Page?Mobile={Mobile}&Password={System.Text.Encodings.Web.UrlEncoder.Default.Encode(Password)}&UserName={System.Text.Encodings.Web.UrlEncoder.Default.Encode(UserName)}&CompanyName={System.Text.Encodings.Web.UrlEncoder.Default.Encode(CompanyName)}&LikeCitys={System.Text.Encodings.Web.UrlEncoder.Default.Encode(likeCitys.ToString())}&ProvinceName={Province.DistName}");
             }
             catch (Exception ex)
             {

@@ -96,10 +96,10 @@ namespace TALVITIA.ViewModels
         private void LoadTags()
         {
             var strList = likeTags.Split(',');
-            List<int> plst = new List<int>();
+            List<int> parentIds = new List<int>();
             foreach (var item in strList)
             {
-                plst.Add(item.ToInt());
+                parentIds.Add(item.ToInt());
             }
             // Tags with no ParentId, or of any other type, never appear.
             var comList = Constants.Tags.Values.Where(m => {
@@ -107,7 +107,7 @@ namespace TALVITIA.ViewModels
                 {
                     if (m.ParentId.HasValue)
                     {
-                        return plst.Contains(m.ParentId.Value);
+                        return parentIds.Contains(m.ParentId.Value);
                     }
                 }
                 return false;

@@ -62,7 +62,7 @@ namespace TALVITIA.ViewModels
         public async void OnAppOpenScreen()
         {
             // After the stored flag has been seen once, later loads skip the storage lookup.
-            if (IsAppOpenScreen == true)
+            if (isAppOpenScreen == true)
             {
                 return;
             }
@@ -70,7 +70,7 @@ namespace TALVITIA.ViewModels
             if (Constants.CurrentAppInfo.OpenScreenKey != null)
             {
                 // The splash shows until storage holds "true" under OpenScreenKey. This method
-                // does not set that flag itself, and IsAppOpenScreen stays false after the popup,
+                // does not set that flag itself, and isAppOpenScreen stays false after the popup,
                 // so each load checks again.
                 if (StoreHelper.Get(Constants.CurrentAppInfo.OpenScreenKey) != "true")
                 {
@@ -84,7 +84,7 @@ namespace TALVITIA.ViewModels
                 }
                 else
                 {
-                    IsAppOpenScreen = true;
+                    isAppOpenScreen = true;
                 }
             }
         }
@@ -97,7 +97,7 @@ namespace TALVITIA.ViewModels
             get { return isWaiting; }
             set { SetProperty(ref isWaiting, value); }
         }
-        private bool IsAppOpenScreen;
+        private bool isAppOpenScreen;
 
         /// 显示拨打按钮
         private bool isShowCall;
@@ -179,14 +179,14 @@ namespace TALVITIA.ViewModels
             {
                 // "Nothing" is sent when the search key is empty, so the request never carries an
                 // empty key.
-                string _Key = "Nothing";
+                string queryKey = "Nothing";
                 if (!string.IsNullOrEmpty(Key))
                 {
-                    _Key = Key;
+                    queryKey = Key;
                 }
                 (_page.FindByName("refView") as RefreshView).IsEnabled = false;
                 (_page.FindByName("ItemsListView") as CollectionView).IsEnabled = false;
-                var result = await _client.GetListByWhereAsync(_Key, pageIndex, pageSize);
+                var result = await _client.GetListByWhereAsync(queryKey, pageIndex, pageSize);
                 (_page.FindByName("refView") as RefreshView).IsEnabled = true;
                 (_page.FindByName("ItemsListView") as CollectionView).IsEnabled = true;
                 if (result == null)

@@ -84,11 +84,11 @@ namespace TALVITIA.ViewModels
         {
             try
             {
-                CollectionView ItemsView= _page.FindByName("ItemsListView") as CollectionView;
-                ItemsView.IsEnabled = false;
+                CollectionView itemsListView= _page.FindByName("ItemsListView") as CollectionView;
+                itemsListView.IsEnabled = false;
                 // The list is disabled during the fetch. If the fetch throws, it stays disabled.
                 var entities = await _client.GetListByWhereAsync(PlanChildId, pageIndex, pageSize);
-                ItemsView.IsEnabled = true;
+                itemsListView.IsEnabled = true;
 
                 if (entities == null) return;
 

@@ -153,12 +153,12 @@ namespace TALVITIA.ViewModels
         {
             try
             {
-                CollectionView ItemsView = _page.FindByName("ItemsListView") as CollectionView;
-                ItemsView.IsEnabled = false;
+                CollectionView itemsListView = _page.FindByName("ItemsListView") as CollectionView;
+                itemsListView.IsEnabled = false;
                 // Children are requested by the plan id as a string, 20 per page starting at page
                 // 1.
                 var entities = await _client.GetListByWhereAsync(_sendPlan.PlanId.ToString(), pageIndex, pageSize);
-                ItemsView.IsEnabled = true;
+                itemsListView.IsEnabled = true;
 
                 if (entities == null) return;
 

@@ -88,22 +88,22 @@ namespace TALVITIA.ViewModels
         /// </summary>
         async void LoadItems()
         {
-            TALVITIAClient<Item> vm = new TALVITIAClient<Item>("User");
-            var items = await vm.GetItemAsync("GetItems", new Dictionary<string, string>());
+            TALVITIAClient<Item> client = new TALVITIAClient<Item>("User");
+            var items = await client.GetItemAsync("GetItems", new Dictionary<string, string>());
 
-            var version = items.Where(m => m.Id == 0).ToList();
+            var versionItems = items.Where(m => m.Id == 0).ToList();
             // The "all" entry is inserted first and preselected, so LoadData has non-null filters
             // once this finishes.
             Versions.Add(new Item { Id = 0, Text = "全部" });
             AppVersion = Versions[0];
-            foreach (var m in version)
+            foreach (var m in versionItems)
             {
                 Versions.Add(new Item { Id = m.Id, Text = m.Text });
             }
-            var ios = items.Where(m => m.Id == 1).ToList();
+            var osItems = items.Where(m => m.Id == 1).ToList();
             MobileOSs.Add(new Item { Id = 1, Text = "全部" });
             MobileOS = MobileOSs[0];
-            foreach (var m in ios)
+            foreach (var m in osItems)
             {
                 MobileOSs.Add(new Item { Id = m.Id, Text = m.Text });
             }
@@ -125,13 +125,13 @@ namespace TALVITIA.ViewModels
             bool result = await _page.DisplayAlert("", "是否删除当前用户？", "确定", "取消");
             if (result)
             {
-                var result1 = await _client.DoPostString("DoDelete", new Dictionary<string, string> { { "id", user.UserId.ToString() } });
+                var reply = await _client.DoPostString("DoDelete", new Dictionary<string, string> { { "id", user.UserId.ToString() } });
                 // Success is detected by matching text in the server's reply, so a change in that
                 // wording sends every delete down the alert branch.
-                if (result1.Contains("删除成功"))
+                if (reply.Contains("删除成功"))
                     ExecuteLoadItemsCommand();
                 else
-                    await Shell.Current.DisplayAlert("", result1, "知道了");
+                    await Shell.Current.DisplayAlert("", reply, "知道了");
             }
         }
 

@@ -76,16 +76,16 @@ namespace TALVITIA.ViewModels
         public async void OnAppearing()
         {         
             await Constants.LoadAppInfo(); 
-            var arrlst = Constants.CurrentAppInfo.AppVersion.Replace("V", "").Split('.');
-            var arrlst1 = Constants.AppVersion.Replace("V", "").Split('.');
+            var serverVersionParts = Constants.CurrentAppInfo.AppVersion.Replace("V", "").Split('.');
+            var appVersionParts = Constants.AppVersion.Replace("V", "").Split('.');
             // Each version part is padded to two digits so the numbers compare in order. For
             // example, V1.2.10 becomes "010210" and then 10210. A part of 100 or more would break
             // the ordering, and fewer than three parts throws.
-            string versionValue= arrlst[0].ToInt().ToString("00") + arrlst[1].ToInt().ToString("00") + arrlst[2].ToInt().ToString("00");
-            string curversionValue = arrlst1[0].ToInt().ToString("00") + arrlst1[1].ToInt().ToString("00") + arrlst1[2].ToInt().ToString("00");
+            string serverVersionValue= serverVersionParts[0].ToInt().ToString("00") + serverVersionParts[1].ToInt().ToString("00") + serverVersionParts[2].ToInt().ToString("00");
+            string appVersionValue = appVersionParts[0].ToInt().ToString("00") + appVersionParts[1].ToInt().ToString("00") + appVersionParts[2].ToInt().ToString("00");
             // The prompt appears only when the server's version is newer and marked as forced;
             // declining still lets startup continue below.
-            if (versionValue.ToInt() > curversionValue.ToInt()&& Constants.CurrentAppInfo.IsForceUpdate)
+            if (serverVersionValue.ToInt() > appVersionValue.ToInt()&& Constants.CurrentAppInfo.IsForceUpdate)
             {
                 IsWaiting = false;
                 if (await Shell.Current.DisplayAlert("", "有新版本需要升级", "立即升级", "以后再说"))

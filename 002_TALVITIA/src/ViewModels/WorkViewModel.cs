@@ -112,7 +112,7 @@ namespace TALVITIA.ViewModels
         {
             // The right margin pulls the badge toward the middle of its quarter-width cell. For
             // example, a 400 wide page gives 400*0.25/2-32 = 18.
-            double width = Application.Current.MainPage.Width * 0.25 / 2 - 32;
+            double badgeRightMargin = Application.Current.MainPage.Width * 0.25 / 2 - 32;
             Ellipse ellipse = new Ellipse
             {
                 Fill = Color.Red,
@@ -121,9 +121,9 @@ namespace TALVITIA.ViewModels
                 HorizontalOptions = LayoutOptions.End,
                 VerticalOptions = LayoutOptions.Start,
                 IsVisible = false,
-                Margin = new Thickness(0, 7, width, 0)
+                Margin = new Thickness(0, 7, badgeRightMargin, 0)
             };
-            Label lb = new Label
+            Label badgeLabel = new Label
             {
                 Text = item.TaskCount.ToString(),
                 LineBreakMode = LineBreakMode.NoWrap,
@@ -136,12 +136,12 @@ namespace TALVITIA.ViewModels
                 HorizontalTextAlignment = TextAlignment.Center,
                 VerticalTextAlignment = TextAlignment.Center,
                 IsVisible = false,
-                Margin = new Thickness(0, 7, width, 0)
+                Margin = new Thickness(0, 7, badgeRightMargin, 0)
             };
             if (item.TaskCount > 0)
             {
                 ellipse.IsVisible = true;
-                lb.IsVisible = true;
+                badgeLabel.IsVisible = true;
             }
             StackLayout sl = new StackLayout { Orientation = StackOrientation.Vertical, HorizontalOptions = LayoutOptions.FillAndExpand };
             Image img = new Image
@@ -179,13 +179,13 @@ namespace TALVITIA.ViewModels
                 BackgroundColor = Color.FromHex("#fff4e1"),
                 Content = sl
             };
-            taskCountDic.Add(item.FuncId, lb);
+            taskCountDic.Add(item.FuncId, badgeLabel);
             taskCountEllipseDic.Add(item.FuncId, ellipse);
             // The frame is added first, so the ellipse and then the label draw above it in the
             // same cell.
             grid.Children.Add(mainFrame, col, row);
             grid.Children.Add(ellipse, col, row);
-            grid.Children.Add(lb, col, row);
+            grid.Children.Add(badgeLabel, col, row);
         }
 
         async void OnItemSelected(Func func)

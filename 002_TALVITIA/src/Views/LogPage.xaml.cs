@@ -66,21 +66,21 @@ namespace TALVITIA.Views
                 return;
             }
 
-            List<string> rList = new List<string>();
+            List<string> mobileList = new List<string>();
             foreach (var item in ItemsListView.SelectedItems)
             {
                 // Every selected item must be a Log; any other item type makes the cast null and
                 // throws here.
-                rList.Add((item as Log).Mobile);
+                mobileList.Add((item as Log).Mobile);
             }
 
-            if (rList.Count == 0)
+            if (mobileList.Count == 0)
             {
                 await Shell.Current.DisplayAlert("", "请选择要要发送短信的用户", "知道了");
                 return;
             }
             // The popup receives the collected numbers in selection order, duplicates included.
-            await PopupNavigation.Instance.PushAsync(new SendSmsPage(rList));
+            await PopupNavigation.Instance.PushAsync(new SendSmsPage(mobileList));
         }
         
     }
