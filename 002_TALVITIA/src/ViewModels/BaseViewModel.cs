@@ -46,7 +46,7 @@ namespace TALVITIA.ViewModels
             {
                 SetProperty(ref funcId, value);
                 Title =Constants.Funcs[funcId].FuncName;
-                Constants.CurrentFuncID = value.ToString();
+                Constants.CurrentFuncID = value;
                 WriteLog(FuncId);
             }
         }

@@ -197,8 +197,7 @@ namespace TALVITIA.ViewModels
                 {
                     col = 0;
                     row++;
-                    var Row = new RowDefinition { Height = GridLength.Auto };
-                    grid.RowDefinitions.Add(Row);
+                    grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 }
             }
         }
@@ -266,7 +265,7 @@ namespace TALVITIA.ViewModels
         {
             // Assumes the checkbox is the first child of the frame's stack, as CreateTagButton
             // adds it before the label.
-            CheckBox chk = (((frame as Frame).Content as StackLayout).Children[0] as CheckBox);
+            CheckBox chk = ((frame.Content as StackLayout).Children[0] as CheckBox);
             // Toggling raises CheckedChanged, so the frame colour follows through
             // CheckBox_CheckedChanged rather than being set here.
             chk.IsChecked = !chk.IsChecked;

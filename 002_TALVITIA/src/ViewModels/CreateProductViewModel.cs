@@ -128,8 +128,7 @@ namespace TALVITIA.ViewModels
                 {
                     // The compressed bytes go on the record, while the upload sends the original
                     // bytes.
-                    var newBytes = await ImageFile.CompressSmallImage();
-                    obj.MainImage = newBytes;
+                    obj.MainImage = await ImageFile.CompressSmallImage();
                     var retPath = await upload.UploadFilesAsync(new System.Collections.Generic.Dictionary<Guid, byte[]>() { { key, ImageFile } });
                     // The stored name is the returned path followed by "<id>.jpg", matching the
                     // key used for the upload.

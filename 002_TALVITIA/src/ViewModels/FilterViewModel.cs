@@ -254,8 +254,7 @@ namespace TALVITIA.ViewModels
                         {
                             col = 0;
                             row++;
-                            RowDefinition rd = new RowDefinition() { Height = GridLength.Auto };
-                            grd.RowDefinitions.Add(rd);
+                            grd.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
                         }
                     }
                 }
@@ -427,8 +426,7 @@ namespace TALVITIA.ViewModels
                 {
                     col = 0;
                     row++;
-                    RowDefinition rd = new RowDefinition() { Height = GridLength.Auto };
-                    grd.RowDefinitions.Add(rd);
+                    grd.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
                 }
             }
         }
@@ -469,8 +467,7 @@ namespace TALVITIA.ViewModels
                 {
                     col = 0;
                     row++;
-                    RowDefinition rd = new RowDefinition() { Height = GridLength.Auto };
-                    grd.RowDefinitions.Add(rd);
+                    grd.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
                 }
             }
         }

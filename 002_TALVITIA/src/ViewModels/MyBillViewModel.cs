@@ -63,8 +63,7 @@ namespace TALVITIA.ViewModels
                 int month = (year == DateTime.Now.Year ? DateTime.Now.Month : 12);
                 while (month > 0)
                 {
-                    Item month1 = new Item() { Id = year, Text = $"{year:0000}年{month:00}月" };
-                    BillMonths.Add(month1);
+                    BillMonths.Add(new Item() { Id = year, Text = $"{year:0000}年{month:00}月" });
                     month--;
                 }
                 year--;

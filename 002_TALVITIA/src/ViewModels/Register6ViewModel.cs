@@ -129,8 +129,7 @@ namespace TALVITIA.ViewModels
                 {
                     col = 0;
                     row++;
-                    RowDefinition gridrow = new RowDefinition { Height = GridLength.Auto };
-                    grid.RowDefinitions.Add(gridrow);
+                    grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
                 }
             }
         }

@@ -89,12 +89,10 @@ namespace TALVITIA.Views
         /// <param name="e"></param>
         private async void btnShowProduct_Clicked(object sender, EventArgs e)
         {
-            Product Item = _viewModel.SelectedProduct;
-
             // Navigates by the registered route name; the query keys ProductId and FuncId must
             // match the properties the detail page receives. This dereferences SelectedProduct
             // without a check, so a product must be chosen first.
-            await Shell.Current.GoToAsync($"{nameof(ProductDetailPage)}?ProductId={Item.ProductId}&FuncId=MA030102");
+            await Shell.Current.GoToAsync($"{nameof(ProductDetailPage)}?ProductId={_viewModel.SelectedProduct.ProductId}&FuncId=MA030102");
         }
 
         protected override void OnAppearing()

@@ -81,7 +81,7 @@ namespace TALVITIA.Views
            
 
             System.Collections.Generic.List<string> MobileList = new System.Collections.Generic.List<string>();
-            foreach (var item in ItemsListView.SelectedItems as System.Collections.Generic.IList<object>)
+            foreach (var item in ItemsListView.SelectedItems)
             {
                 // Any selected item that is not a User makes this cast null and throws.
                 MobileList.Add((item as Models.User).Mobile);
