@@ -31,7 +31,7 @@ namespace TALVITIA.ViewModels
         private string userName;
         private string companyName;
         /// <summary>
-        /// Only written through LikeTags, whose setter rebuilds the grid; nothing in the shown code
+        /// Only written through LikeTags, whose setter rebuilds the grid; nothing in this class
         /// reads the stored value.
         /// </summary>
         private string likeTags;

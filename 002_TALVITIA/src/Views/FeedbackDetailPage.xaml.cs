@@ -74,7 +74,7 @@ namespace TALVITIA.Views
         #region 补充反馈
         private async void btnFeedback_Clicked(object sender, EventArgs e)
         {
-            var _feedback = _viewModel._feedback;
+            var feedback = _viewModel._feedback;
 
             var val = await this.DisplayPromptAsync("", "补充：", "确定", "取消", maxLength: 100);
             // DisplayPromptAsync returns null when the prompt is cancelled, so an empty or null
@@ -88,7 +88,7 @@ namespace TALVITIA.Views
                     // success, so a failed post never shows a note that was not stored.
                     if (await _client.DoPost("DoFeedback", new Dictionary<string, string>
                     {
-                        { "id",_feedback.FeedbackId.ToString()},
+                        { "id",feedback.FeedbackId.ToString()},
                         { "feedbackinfo",val}
                     }))
                     {
